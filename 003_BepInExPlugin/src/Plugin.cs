@@ -12,7 +12,7 @@ namespace BepInExPlugin
     {
         private void Awake()
         {
-            Harmony.CreateAndPatchAll(System.Reflection.Assembly.GetExecutingAssembly());
+            new Harmony(PluginInfo.PLUGIN_ID).PatchAll(System.Reflection.Assembly.GetExecutingAssembly());
         }
 
         [HarmonyPatch(typeof(SE_Burning), nameof(SE_Burning.AddFireDamage))]
