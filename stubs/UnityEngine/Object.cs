@@ -186,8 +186,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_components.OfType<T>().FirstOrDefault();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
@@ -218,7 +216,6 @@ namespace UnityEngine
         public override string name { get => m_gameObject.name; set => m_gameObject.name = value; }
 
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
@@ -295,7 +292,6 @@ namespace UnityEngine
         internal readonly List<Transform> m_children = new List<Transform>();
 
         public Transform parent { get; private set; }
-        public int childCount => m_children.Count;
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
 
@@ -304,8 +300,6 @@ namespace UnityEngine
             get => parent == null ? localPosition : parent.TransformPoint(localPosition);
             set => localPosition = parent == null ? value : parent.InverseTransformPoint(value);
         }
-
-        public Transform GetChild(int index) => m_children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
