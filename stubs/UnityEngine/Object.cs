@@ -53,8 +53,7 @@ namespace UnityEngine
 
         private static GameObject Copy(GameObject source, Transform parent, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name) { layer = source.layer };
-            copy.SetActiveQuietly(source.activeSelf);
+            var copy = new GameObject(source.name) { layer = source.layer, activeSelf = source.activeSelf };
             map[source] = copy;
             map[source.transform] = copy.transform;
             copy.transform.localPosition = source.transform.localPosition;
@@ -140,7 +139,7 @@ namespace UnityEngine
         public Transform transform { get; }
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public bool activeSelf { get; private set; } = true;
+        public bool activeSelf { get; internal set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         /// Activating an object wakes the behaviours below it that have not woken yet.
@@ -152,8 +151,6 @@ namespace UnityEngine
                 Wake();
             }
         }
-
-        internal void SetActiveQuietly(bool value) => activeSelf = value;
 
         internal void Wake()
         {
