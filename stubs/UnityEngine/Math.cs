@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's value types and math helpers that the plugins use.
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -28,6 +29,32 @@ namespace UnityEngine
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+    }
+
+    public struct Color
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a = 1f)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static Color white => new Color(1f, 1f, 1f);
+        public static Color grey => new Color(0.5f, 0.5f, 0.5f);
+        public static Color magenta => new Color(1f, 0f, 1f);
+    }
+
+    public static class ColorUtility
+    {
+        public static string ToHtmlStringRGBA(Color color) =>
+            string.Concat(new[] { color.r, color.g, color.b, color.a }.Select(c => ((byte)(Math.Clamp(c, 0f, 1f) * 255f)).ToString("X2")));
     }
 
     public static class Mathf

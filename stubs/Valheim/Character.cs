@@ -3,12 +3,18 @@ using UnityEngine;
 
 public class Character : MonoBehaviour
 {
+    public string m_name = "";
+
     public virtual bool IsPlayer() => false;
 }
 
 public class Player : Character
 {
     public static Player m_localPlayer;
+
+    public long m_playerID;
+
+    public long GetPlayerID() => m_playerID;
 
     public override bool IsPlayer() => true;
 }
