@@ -308,6 +308,11 @@ public static class DifficultyIncreases
 					TrialsOfOdinPlugin.Log("Boss Enraged", LogLevel.Info);
 				}
 			}
+
+			if (Configurator.TrialsOfOdinConfig.EnableBossAdds.Value && !eventSummoned && __instance.GetHealth() > 0f)
+			{
+				SetRandomEvent(__instance.m_name, __instance.transform.position);
+			}
 		}
 	}
 
@@ -315,6 +320,10 @@ public static class DifficultyIncreases
 	[HarmonyPatch(typeof(Character), nameof(Character.OnDeath))]
 	public static void C_OnDeath(ref Character __instance)
 	{
+		if (__instance.IsBoss())
+		{
+			eventSummoned = false;
+		}
 	}
 
 	[HarmonyPostfix]

@@ -1,0 +1,296 @@
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using HarmonyLib;
+using Telretia.TrialsOfOdin;
+using Telretia.TrialsOfOdin.Patches;
+using UnityEngine;
+using Xunit;
+using Config = Telretia.TrialsOfOdin.Config.Configurator.TrialsOfOdinConfig;
+
+namespace TrialsOfOdin.Tests
+{
+    /// The plugin loaded once by the loader, in a game started as the example starts it, with
+    /// the log kept.
+    public sealed class GameFixture
+    {
+        public readonly StringWriter Log = new StringWriter();
+        public readonly string StartLog;
+
+        public GameFixture()
+        {
+            Console.SetOut(Log);
+            Paths.GameRootPath = Directory.CreateTempSubdirectory().FullName;
+            Chainloader.Start(AppContext.BaseDirectory);
+            GameWorld.Start();
+            StartLog = Log.ToString();
+        }
+    }
+
+    public class TrialsOfOdinTests : IClassFixture<GameFixture>
+    {
+        private readonly GameFixture game;
+        private readonly Harmony harmony = new Harmony(TrialsOfOdinPlugin.GUID);
+
+        public TrialsOfOdinTests(GameFixture game)
+        {
+            this.game = game;
+            game.Log.GetStringBuilder().Clear();
+            ZNet.instance.m_isServer = true;
+            Config.ForceDifficulty.Value = true;
+            Config.ForcedPlayerCount.Value = 3;
+        }
+
+        private string Log => game.Log.ToString();
+
+        private static Character Boss(string name) =>
+            UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(name)).GetComponent<Character>();
+
+        private static Character Mob()
+        {
+            var go = new GameObject("Boar");
+            go.AddComponent<ZNetView>();
+            go.AddComponent<MonsterAI>();
+            return go.AddComponent<Character>();
+        }
+
+        private static Player OtherPlayer(float x, long id)
+        {
+            Player player = UnityEngine.Object.Instantiate(Game.instance.m_playerPrefab).GetComponent<Player>();
+            player.transform.position = new Vector3(x, 0f, 0f);
+            player.m_playerID = id;
+            return player;
+        }
+
+        private static void Hit(Character target, float damage, Character attacker = null) =>
+            target.RPC_Damage(0L, new HitData { m_damage = { m_damage = damage }, m_attacker = attacker });
+
+        [Fact]
+        public void StartWritesTheConfigAndAppliesEveryPatch()
+        {
+            string cfg = File.ReadAllText(Path.Combine(Paths.ConfigPath, "OdinConfig.cfg"));
+            Assert.Equal(17, cfg.Split(" = ").Length - 1);
+            Assert.Contains("[Message: TrialsofOdin] Trials of Odin started:", game.StartLog);
+            Assert.Equal(9, harmony.GetPatchedMethods().Count());
+        }
+
+        [Theory]
+        [InlineData(7, true)]
+        [InlineData(99, false)]
+        public void VersionCheckPatchesOnlyAListedGameVersion(int patch, bool starts)
+        {
+            harmony.UnpatchAll(TrialsOfOdinPlugin.GUID);
+            Config.IgnoreVersionCheck.Value = true;
+            Version.m_patch = patch;
+
+            new GameObject("Plugin").AddComponent<TrialsOfOdinPlugin>();
+
+            Version.m_patch = 7;
+            Config.IgnoreVersionCheck.Value = false;
+            Assert.Equal(starts, Log.Contains("Trials of Odin started:"));
+            Assert.Equal(!starts, Log.Contains("[Error: TrialsofOdin] Mod MOD_NAME disabled, incompatible game version 0.148.99"));
+            Assert.Equal(starts ? 9 : 0, harmony.GetPatchedMethods().Count());
+            if (!starts)
+            {
+                harmony.PatchAll(typeof(TrialsOfOdinPlugin).Assembly);
+            }
+        }
+
+        [Fact]
+        public void BossHitsAreScaledByDifficulty()
+        {
+            Character boss = Boss("eikthyr");
+            Character victim = Mob();
+            victim.SetMaxHealth(100f);
+
+            Hit(victim, 10f, boss);
+            Hit(victim, 10f, victim);
+
+            Assert.Equal(100f - 10f * (1f + 2 * 0.4f * 0.666f) - 10f, victim.GetHealth(), 3);
+        }
+
+        [Theory]
+        [InlineData("eikthyr", 500f * 1.8f)]
+        [InlineData("bonemass", 500f * 1.8f * 0.65f)]
+        public void BossMaxHealthIsScaledByTheForcedPlayerCount(string boss, float health)
+        {
+            Assert.Equal(health, Boss(boss).GetMaxHealth(), 3);
+        }
+
+        [Fact]
+        public void MobMaxHealthCountsPlayersNearAndLevelButNeverFallsBelowBase()
+        {
+            Config.ForceDifficulty.Value = false;
+            Character mob = Mob();
+
+            mob.SetLevel(1);
+            mob.SetupMaxHealth();
+            Assert.Equal(10f, mob.GetMaxHealth());
+
+            mob.SetLevel(5);
+            mob.SetupMaxHealth();
+            // One player near counts as two.
+            Assert.Equal(10f * 1.4f * 5 / 2, mob.GetMaxHealth(), 3);
+
+            Player[] others = { OtherPlayer(50f, 2L), OtherPlayer(60f, 3L), OtherPlayer(500f, 4L) };
+            mob.SetupMaxHealth();
+            Array.ForEach(others, p => UnityEngine.Object.DestroyImmediate(p.gameObject));
+            Assert.Equal(10f * 1.8f * 5 / 2, mob.GetMaxHealth(), 3);
+        }
+
+        [Fact]
+        public void SpawnedMobIsBuffedOnceAndItsSavedDataIsNotBuffedAgain()
+        {
+            Config.HighLevelChance.Value = 100;
+            Config.MedLevelChance.Value = 0;
+            Config.LowLevelChance.Value = 0;
+
+            Character mob = Mob();
+
+            Assert.InRange(mob.GetLevel(), 8, 10);
+            Assert.Equal(10f * 1.8f * mob.GetLevel() / 2, mob.GetMaxHealth(), 3);
+            Assert.Equal(18f, mob.m_speed, 3);
+            Assert.Equal(30f, mob.m_baseAI.m_hearRange);
+            Assert.True(mob.m_nview.GetZDO().GetBool("buffedBool".GetStableHashCode()));
+
+            ZNetView.m_initZDO = mob.m_nview.GetZDO();
+            Character loaded = Mob();
+
+            Assert.Equal(1, loaded.GetLevel());
+            Assert.Equal(10f, loaded.m_speed);
+            Assert.Contains($"Mob: {loaded.m_name} {loaded.GetZDOID().id} has already been buffed.", Log);
+            Config.HighLevelChance.Value = 1;
+            Config.MedLevelChance.Value = 4;
+            Config.LowLevelChance.Value = 95;
+        }
+
+        [Theory]
+        [InlineData("eikthyr", 10f * 1.8f)]
+        [InlineData("bonemass", 10f * 1.8f * 0.45f)]
+        public void BossSpeedIsScaledAndItsStatsLogged(string name, float speed)
+        {
+            Character boss = Boss(name);
+
+            Assert.Equal(speed, boss.m_speed, 3);
+            Assert.Equal(1, boss.GetLevel());
+            Assert.Contains($"[Info: TrialsofOdin] Boss Name: $enemy_{name}", Log);
+        }
+
+        [Theory]
+        [InlineData(4, 0)]
+        [InlineData(5, 1)]
+        [InlineData(7, 1)]
+        [InlineData(8, 2)]
+        [InlineData(10, 0)]
+        public void LevelsMapToStarTiersForLooksAndColours(int level, int tier)
+        {
+            Character mob = Mob();
+            mob.SetLevel(level);
+            LevelEffects effects = mob.gameObject.AddComponent<LevelEffects>();
+            effects.m_character = mob;
+            effects.m_mainRender = mob.gameObject.AddComponent<Renderer>();
+            effects.m_mainRender.sharedMaterials = new[] { new Material("boar") };
+            effects.m_baseEnableObject = new GameObject("base");
+            for (int i = 1; i <= 8; i++)
+            {
+                effects.m_levelSetups.Add(new LevelEffects.LevelSetup { m_scale = 1f + i / 10f, m_hue = i, m_enableObject = new GameObject("star") });
+                effects.m_levelSetups[^1].m_enableObject.SetActive(false);
+            }
+
+            effects.SetupLevelVisualization(level);
+            effects.GetColorChanges(out float hue, out _, out _);
+
+            Assert.Equal(tier == 0, effects.m_baseEnableObject.activeSelf);
+            Assert.Equal(tier > 0 ? 1f + tier / 10f : 1f, mob.transform.localScale.x, 3);
+            Assert.Equal(tier, hue);
+            Assert.Equal(tier, effects.m_mainRender.sharedMaterials[0].GetFloat("_Hue"));
+        }
+
+        [Theory]
+        [InlineData(4, false, false)]
+        [InlineData(5, true, false)]
+        [InlineData(8, true, true)]
+        public void EnemyHudShowsLevelIconsByTheThresholds(int level, bool level2, bool level3)
+        {
+            Character mob = Mob();
+            mob.SetLevel(level);
+            EnemyHud hud = new GameObject("EnemyHud").AddComponent<EnemyHud>();
+
+            hud.UpdateHuds(Player.m_localPlayer, 0.02f);
+
+            Assert.Equal(level2, hud.m_huds[mob].m_level2.gameObject.activeSelf);
+            Assert.Equal(level3, hud.m_huds[mob].m_level3.gameObject.activeSelf);
+        }
+
+        [Theory]
+        [InlineData(true, 1f)]
+        [InlineData(false, 2f)]
+        public void BossAtHalfHealthEnragesOnceOnTheServer(bool server, float attackInterval)
+        {
+            ZNet.instance.m_isServer = server;
+            Character boss = Boss("eikthyr");
+
+            Hit(boss, 400f);
+            Assert.Equal(2f, boss.GetComponent<MonsterAI>().m_minAttackInterval);
+            Hit(boss, 50f);
+            Hit(boss, 50f);
+
+            Assert.Equal(attackInterval, boss.GetComponent<MonsterAI>().m_minAttackInterval);
+        }
+
+        [Fact]
+        public void BossAddsStartTheBossRaidOncePerFight()
+        {
+            Config.EnableBossAdds.Value = true;
+            Character boss = Boss("bonemass");
+            boss.transform.position = new Vector3(10f, 0f, 5f);
+
+            Hit(boss, 1f);
+            Assert.Equal(EventNames.Bonemass, RandEventSystem.instance.m_randomEvent.m_name);
+            Assert.Equal(boss.transform.position, RandEventSystem.instance.m_randomEvent.m_pos);
+            RandEventSystem.instance.m_randomEvent = null;
+            Hit(boss, 1f);
+            Assert.Null(RandEventSystem.instance.m_randomEvent);
+
+            Hit(boss, 1000f);
+            Hit(Boss("bonemass"), 1f);
+            Config.EnableBossAdds.Value = false;
+            Assert.Equal(EventNames.Bonemass, RandEventSystem.instance.m_randomEvent.m_name);
+        }
+
+        [Theory]
+        [InlineData(false, new[] { "defeated_moder_PID1", "defeated_moder_PID2" })]
+        [InlineData(true, new[] { "defeated_moder" })]
+        public void ClientTurnsABossKeyIntoKeysForThePlayersNear(bool server, string[] keys)
+        {
+            ZNet.instance.m_isServer = server;
+            ZoneSystem.instance.m_globalKeys.Clear();
+            Player near = OtherPlayer(150f, 2L);
+            Player far = OtherPlayer(250f, 3L);
+
+            Hit(Boss("moder"), 10000f);
+            UnityEngine.Object.DestroyImmediate(near.gameObject);
+            UnityEngine.Object.DestroyImmediate(far.gameObject);
+
+            Assert.Equal(keys, ZoneSystem.instance.GetGlobalKeys().OrderBy(k => k));
+        }
+
+        [Fact]
+        public void PlayerSpawnRemovesEveryKeyThatIsNotAPlayers()
+        {
+            ZoneSystem.instance.m_globalKeys.Clear();
+            ZoneSystem.instance.SetGlobalKey("defeated_eikthyr");
+            ZoneSystem.instance.SetGlobalKey("defeated_eikthyr_PID1");
+
+            Player local = Player.m_localPlayer;
+            Player player = Game.instance.SpawnPlayer(new Vector3());
+            UnityEngine.Object.DestroyImmediate(player.gameObject);
+            Player.m_localPlayer = local;
+
+            Assert.Equal(new[] { "defeated_eikthyr_PID1" }, ZoneSystem.instance.GetGlobalKeys());
+            Assert.Contains("Key Removed: defeated_eikthyr", Log);
+        }
+    }
+}
