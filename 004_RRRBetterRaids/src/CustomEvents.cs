@@ -6,7 +6,7 @@ namespace RRRBetterRaids
 {
     internal static class CustomEvents
     {
-        private const Heightmap.Biome ALL_BIOMES = (Heightmap.Biome)1023;
+        internal const Heightmap.Biome ALL_BIOMES = (Heightmap.Biome)1023;
 
         internal class CustomEvent
         {

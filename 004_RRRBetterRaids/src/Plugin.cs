@@ -53,7 +53,7 @@ namespace RRRBetterRaids
             log = Logger;
 
             var harmony = new Harmony(GUID);
-            harmony.PatchAll(typeof(CoreFeatures));
+            harmony.CreateClassProcessor(typeof(CoreFeatures)).Patch();
 
             // Configs used outside patches
             EventIntervalMin = RRRCore.Util.BindAndStore(Config, NAME, "Config.Values", nameof(EventIntervalMin),

@@ -58,6 +58,17 @@ namespace UnityEngine
             string.Concat(new[] { color.r, color.g, color.b, color.a }.Select(c => ((byte)(Math.Clamp(c, 0f, 1f) * 255f)).ToString("X2")));
     }
 
+    public static class Random
+    {
+        private static readonly System.Random s_random = new System.Random();
+
+        /// A float from min to max, both included.
+        public static float Range(float min, float max) => min + (float)s_random.NextDouble() * (max - min);
+
+        /// An int from min up to max, max left out.
+        public static int Range(int min, int max) => s_random.Next(min, max);
+    }
+
     public static class Mathf
     {
         public static float Max(float a, float b) => a > b ? a : b;

@@ -101,10 +101,51 @@ public class Player : Character
 
 public class BaseAI : MonoBehaviour
 {
+    private static readonly List<BaseAI> s_instances = new List<BaseAI>();
+
     public float m_hearRange = 50f;
+    public bool m_eventCreature;
+
+    public void Awake()
+    {
+        s_instances.Add(this);
+    }
+
+    public void OnDestroy()
+    {
+        s_instances.Remove(this);
+    }
+
+    public static List<BaseAI> GetAllInstances() => new List<BaseAI>(s_instances);
+
+    public bool IsEventCreature() => m_eventCreature;
 }
 
 public class MonsterAI : BaseAI
 {
     public float m_minAttackInterval = 2f;
+    public bool m_fleeIfHurtWhenTargetCantBeReached = true;
+    public bool m_alerted;
+
+    public void Start()
+    {
+    }
+
+    private void Update()
+    {
+        UpdateAI(Time.deltaTime);
+    }
+
+    /// A monster is alerted while a player is within its hearing.
+    public void UpdateAI(float dt)
+    {
+        var players = new List<Player>();
+        Player.GetPlayersInRange(transform.position, m_hearRange, players);
+        m_alerted = players.Count > 0;
+    }
+
+    public void Alert()
+    {
+        m_alerted = true;
+    }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the game's session: its version, the game itself (spawning the player,
-// difficulty by players near), the world's global keys and the random events.
+// difficulty by players near) and the world's global keys.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -72,37 +72,5 @@ public class ZoneSystem : MonoBehaviour
     /// Sends the keys to a peer. This process is the only peer, and it already holds them.
     public void SendGlobalKeys(long peer)
     {
-    }
-}
-
-public class RandomEvent
-{
-    public string m_name = "";
-    public Vector3 m_pos;
-
-    public RandomEvent Clone() => (RandomEvent)MemberwiseClone();
-}
-
-public class RandEventSystem : MonoBehaviour
-{
-    public static RandEventSystem instance;
-
-    public readonly List<RandomEvent> m_events = new List<RandomEvent>();
-    public RandomEvent m_randomEvent;
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    /// Starts a copy of the named event at the position.
-    public void SetRandomEventByName(string name, Vector3 pos)
-    {
-        RandomEvent ev = m_events.Find(e => e.m_name == name);
-        if (ev != null)
-        {
-            m_randomEvent = ev.Clone();
-            m_randomEvent.m_pos = pos;
-        }
     }
 }

@@ -1,52 +1,93 @@
 // Stand-in for the game's start, shared by the example and the tests: builds the world the
-// plugins expect: the singletons, the prefabs and events, the spawned local player and the chat.
+// plugins expect: the singletons, the prefabs and raids, the spawned local player and the chat.
 using UnityEngine;
 
 public static class GameWorld
 {
-    /// The bosses by the name of their prefab, with their name token.
-    private static readonly string[] s_bosses = { "eikthyr", "gdking", "bonemass", "moder", "goblinking" };
-
-    /// The boss raids and other events.
-    private static readonly string[] s_events =
+    /// The bosses: prefab, name token, key set at their defeat.
+    private static readonly string[][] s_bosses =
     {
-        "army_eikthyr", "army_theelder", "army_bonemass", "army_moder", "army_goblin",
-        "wolves", "skeletons", "blobs", "foresttrolls", "surtlings"
+        new[] { "Eikthyr", "$enemy_eikthyr", "defeated_eikthyr" },
+        new[] { "gd_king", "$enemy_gdking", "defeated_gdking" },
+        new[] { "Bonemass", "$enemy_bonemass", "defeated_bonemass" },
+        new[] { "Dragon", "$enemy_moder", "defeated_dragon" },
+        new[] { "GoblinKing", "$enemy_goblinking", "defeated_goblinking" }
     };
+
+    /// The raids: name, the mob it spawns, the key it needs.
+    private static readonly string[][] s_raids =
+    {
+        new[] { "army_eikthyr", "Boar", "defeated_eikthyr" },
+        new[] { "foresttrolls", "Troll", "defeated_eikthyr" },
+        new[] { "army_theelder", "Greydwarf", "defeated_gdking" },
+        new[] { "skeletons", "Skeleton", "defeated_gdking" },
+        new[] { "army_bonemass", "Draugr", "defeated_bonemass" },
+        new[] { "blobs", "Blob", "defeated_bonemass" },
+        new[] { "army_moder", "Drake", "defeated_dragon" },
+        new[] { "wolves", "Wolf", "defeated_dragon" },
+        new[] { "army_goblin", "Goblin", "defeated_goblinking" },
+        new[] { "surtlings", "Surtling", "defeated_goblinking" }
+    };
+
+    private static GameObject s_prefabs;
 
     public static void Start()
     {
-        var prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
+        ZRoutedRpc.instance = new ZRoutedRpc();
         new GameObject("ZNet").AddComponent<ZNet>();
-        ZNetScene scene = new GameObject("ZNetScene").AddComponent<ZNetScene>();
+        new GameObject("ZNetScene").AddComponent<ZNetScene>();
         new GameObject("ZoneSystem").AddComponent<ZoneSystem>();
         RandEventSystem events = new GameObject("RandEventSystem").AddComponent<RandEventSystem>();
-        foreach (string name in s_events)
+        new GameObject("SpawnSystem").AddComponent<SpawnSystem>();
+        new GameObject("Minimap").AddComponent<Minimap>();
+        foreach (string mob in new[] { "Ghost", "Wraith", "Deathsquito" })
         {
-            events.m_events.Add(new RandomEvent { m_name = name });
+            AddMob(mob);
         }
-        foreach (string name in s_bosses)
+        foreach (string[] raid in s_raids)
         {
-            var boss = new GameObject(name);
-            boss.transform.SetParent(prefabs.transform);
-            boss.AddComponent<ZNetView>();
-            boss.AddComponent<MonsterAI>();
-            Character character = boss.AddComponent<Character>();
-            character.m_name = "$enemy_" + name;
+            var spawn = new SpawnSystem.SpawnData { m_name = raid[1], m_prefab = AddMob(raid[1]).gameObject, m_maxSpawned = 3 };
+            events.m_events.Add(new RandomEvent { m_name = raid[0], m_requiredGlobalKeys = { raid[2] }, m_spawn = { spawn } });
+        }
+        foreach (string[] boss in s_bosses)
+        {
+            Character character = AddMob(boss[0]);
+            character.m_name = boss[1];
             character.m_boss = true;
             character.m_health = 500f;
-            character.m_defeatSetGlobalKey = "defeated_" + name;
-            scene.m_prefabs.Add(boss);
+            character.m_defeatSetGlobalKey = boss[2];
         }
         Game game = new GameObject("Game").AddComponent<Game>();
-        game.m_playerPrefab = new GameObject("Player");
-        game.m_playerPrefab.transform.SetParent(prefabs.transform);
+        game.m_playerPrefab = AddPrefab("Player");
         game.m_playerPrefab.AddComponent<ZNetView>();
         Player player = game.m_playerPrefab.AddComponent<Player>();
         player.m_name = "Player";
         player.m_playerID = 1L;
         game.SpawnPlayer(new Vector3());
         new GameObject("Chat").AddComponent<Chat>();
+    }
+
+    /// A monster prefab in the scene, named as its prefab; only its copies wake.
+    public static Character AddMob(string name)
+    {
+        GameObject prefab = AddPrefab(name);
+        ZNetScene.instance.m_prefabs.Add(prefab);
+        prefab.AddComponent<ZNetView>();
+        prefab.AddComponent<MonsterAI>();
+        Character character = prefab.AddComponent<Character>();
+        character.m_name = name;
+        return character;
+    }
+
+    private static GameObject AddPrefab(string name)
+    {
+        if (!s_prefabs)
+        {
+            s_prefabs = new GameObject("Prefabs");
+            s_prefabs.SetActive(false);
+        }
+        var prefab = new GameObject(name);
+        prefab.transform.SetParent(s_prefabs.transform);
+        return prefab;
     }
 }

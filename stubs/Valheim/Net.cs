@@ -1,5 +1,6 @@
 // Stand-in for the game's network: this process is the one peer, a server or a client as the
 // stand-in's setting says, and owns every object it creates.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,6 +17,9 @@ public class ZNet : MonoBehaviour
     }
 
     public bool IsServer() => m_isServer;
+
+    /// This process plays with a player and graphics, never as a dedicated server.
+    public bool IsDedicated() => false;
 }
 
 public struct ZDOID
@@ -68,9 +72,18 @@ public class ZNetView : MonoBehaviour
     public ZDO GetZDO() => m_zdo;
 }
 
+/// Calls by name between peers. A call to the owner or to everybody runs the handler here.
 public class ZRoutedRpc
 {
     public const long Everybody = 0L;
+
+    public static ZRoutedRpc instance;
+
+    private readonly Dictionary<string, Action<long>> m_functions = new Dictionary<string, Action<long>>();
+
+    public void Register(string name, Action<long> f) => m_functions[name] = f;
+
+    public void InvokeRoutedRPC(long targetPeerID, string methodName) => m_functions[methodName](0L);
 }
 
 /// The prefabs by name, kept under an inactive holder so that only their copies wake.

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using BepInEx;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
@@ -8,17 +5,6 @@ using Xunit;
 
 namespace BepInExPlugin.Tests
 {
-    /// The plugin loaded once by the loader, in a game started as the example starts it.
-    public sealed class GameFixture
-    {
-        public GameFixture()
-        {
-            Paths.GameRootPath = Directory.CreateTempSubdirectory().FullName;
-            Chainloader.Start(AppContext.BaseDirectory);
-            GameWorld.Start();
-        }
-    }
-
     public class FirePoisonDelayTests : IClassFixture<GameFixture>
     {
         private const string Guid = "com.github.modauthor.FirePoisonDelay";

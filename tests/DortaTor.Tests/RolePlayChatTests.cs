@@ -1,23 +1,8 @@
-using System;
-using System.IO;
-using BepInEx;
-using BepInEx.Bootstrap;
 using UnityEngine;
 using Xunit;
 
 namespace DortaTor.Tests
 {
-    /// The plugin loaded once by the loader, in a game started as the example starts it.
-    public sealed class GameFixture
-    {
-        public GameFixture()
-        {
-            Paths.GameRootPath = Directory.CreateTempSubdirectory().FullName;
-            Chainloader.Start(AppContext.BaseDirectory);
-            GameWorld.Start();
-        }
-    }
-
     public class RolePlayChatTests : IClassFixture<GameFixture>
     {
         private static Chat Chat => Chat.instance;

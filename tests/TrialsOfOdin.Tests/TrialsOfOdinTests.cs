@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using BepInEx;
-using BepInEx.Bootstrap;
 using HarmonyLib;
 using Telretia.TrialsOfOdin;
 using Telretia.TrialsOfOdin.Patches;
@@ -12,23 +11,6 @@ using Config = Telretia.TrialsOfOdin.Config.Configurator.TrialsOfOdinConfig;
 
 namespace TrialsOfOdin.Tests
 {
-    /// The plugin loaded once by the loader, in a game started as the example starts it, with
-    /// the log kept.
-    public sealed class GameFixture
-    {
-        public readonly StringWriter Log = new StringWriter();
-        public readonly string StartLog;
-
-        public GameFixture()
-        {
-            Console.SetOut(Log);
-            Paths.GameRootPath = Directory.CreateTempSubdirectory().FullName;
-            Chainloader.Start(AppContext.BaseDirectory);
-            GameWorld.Start();
-            StartLog = Log.ToString();
-        }
-    }
-
     public class TrialsOfOdinTests : IClassFixture<GameFixture>
     {
         private readonly GameFixture game;
@@ -101,7 +83,7 @@ namespace TrialsOfOdin.Tests
         [Fact]
         public void BossHitsAreScaledByDifficulty()
         {
-            Character boss = Boss("eikthyr");
+            Character boss = Boss("Eikthyr");
             Character victim = Mob();
             victim.SetMaxHealth(100f);
 
@@ -112,8 +94,8 @@ namespace TrialsOfOdin.Tests
         }
 
         [Theory]
-        [InlineData("eikthyr", 500f * 1.8f)]
-        [InlineData("bonemass", 500f * 1.8f * 0.65f)]
+        [InlineData("Eikthyr", 500f * 1.8f)]
+        [InlineData("Bonemass", 500f * 1.8f * 0.65f)]
         public void BossMaxHealthIsScaledByTheForcedPlayerCount(string boss, float health)
         {
             Assert.Equal(health, Boss(boss).GetMaxHealth(), 3);
@@ -167,15 +149,15 @@ namespace TrialsOfOdin.Tests
         }
 
         [Theory]
-        [InlineData("eikthyr", 10f * 1.8f)]
-        [InlineData("bonemass", 10f * 1.8f * 0.45f)]
+        [InlineData("Eikthyr", 10f * 1.8f)]
+        [InlineData("Bonemass", 10f * 1.8f * 0.45f)]
         public void BossSpeedIsScaledAndItsStatsLogged(string name, float speed)
         {
             Character boss = Boss(name);
 
             Assert.Equal(speed, boss.m_speed, 3);
             Assert.Equal(1, boss.GetLevel());
-            Assert.Contains($"[Info: TrialsofOdin] Boss Name: $enemy_{name}", Log);
+            Assert.Contains($"[Info: TrialsofOdin] Boss Name: {boss.m_name}", Log);
         }
 
         [Theory]
@@ -230,7 +212,7 @@ namespace TrialsOfOdin.Tests
         public void BossAtHalfHealthEnragesOnceOnTheServer(bool server, float attackInterval)
         {
             ZNet.instance.m_isServer = server;
-            Character boss = Boss("eikthyr");
+            Character boss = Boss("Eikthyr");
 
             Hit(boss, 400f);
             Assert.Equal(2f, boss.GetComponent<MonsterAI>().m_minAttackInterval);
@@ -244,7 +226,7 @@ namespace TrialsOfOdin.Tests
         public void BossAddsStartTheBossRaidOncePerFight()
         {
             Config.EnableBossAdds.Value = true;
-            Character boss = Boss("bonemass");
+            Character boss = Boss("Bonemass");
             boss.transform.position = new Vector3(10f, 0f, 5f);
 
             Hit(boss, 1f);
@@ -255,14 +237,14 @@ namespace TrialsOfOdin.Tests
             Assert.Null(RandEventSystem.instance.m_randomEvent);
 
             Hit(boss, 1000f);
-            Hit(Boss("bonemass"), 1f);
+            Hit(Boss("Bonemass"), 1f);
             Config.EnableBossAdds.Value = false;
             Assert.Equal(EventNames.Bonemass, RandEventSystem.instance.m_randomEvent.m_name);
         }
 
         [Theory]
-        [InlineData(false, new[] { "defeated_moder_PID1", "defeated_moder_PID2" })]
-        [InlineData(true, new[] { "defeated_moder" })]
+        [InlineData(false, new[] { "defeated_dragon_PID1", "defeated_dragon_PID2" })]
+        [InlineData(true, new[] { "defeated_dragon" })]
         public void ClientTurnsABossKeyIntoKeysForThePlayersNear(bool server, string[] keys)
         {
             ZNet.instance.m_isServer = server;
@@ -270,7 +252,7 @@ namespace TrialsOfOdin.Tests
             Player near = OtherPlayer(150f, 2L);
             Player far = OtherPlayer(250f, 3L);
 
-            Hit(Boss("moder"), 10000f);
+            Hit(Boss("Dragon"), 10000f);
             UnityEngine.Object.DestroyImmediate(near.gameObject);
             UnityEngine.Object.DestroyImmediate(far.gameObject);
 
