@@ -63,6 +63,9 @@ namespace BepInEx.Configuration
         public ConfigDescription Description { get; internal set; }
         public object DefaultValue { get; internal set; }
         public abstract object BoxedValue { get; set; }
+
+        /// Sets the value from its text in the file's form.
+        public abstract void SetSerializedValue(string value);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -86,6 +89,10 @@ namespace BepInEx.Configuration
         }
 
         public override object BoxedValue { get => Value; set => Value = (T)value; }
+
+        public override void SetSerializedValue(string value) => Value = Parse(value);
+
+        internal static T Parse(string text) => (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
 
         internal T Clamped(T value) =>
             Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
@@ -128,6 +135,10 @@ namespace BepInEx.Configuration
 
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
+        public ICollection<ConfigDefinition> Keys => m_entries.Keys;
+
+        public ConfigEntryBase this[ConfigDefinition key] => m_entries[key];
+
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
 
@@ -146,9 +157,7 @@ namespace BepInEx.Configuration
                 Description = configDescription ?? new ConfigDescription(""),
                 DefaultValue = defaultValue
             };
-            entry.Load(m_read.TryGetValue(definition, out string text)
-                ? (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture)
-                : defaultValue);
+            entry.Load(m_read.TryGetValue(definition, out string text) ? ConfigEntry<T>.Parse(text) : defaultValue);
             m_entries[definition] = entry;
             if (SaveOnConfigSet)
             {

@@ -47,9 +47,49 @@ namespace UnityEngine
             this.a = a;
         }
 
+        public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
+
         public static Color white => new Color(1f, 1f, 1f);
         public static Color grey => new Color(0.5f, 0.5f, 0.5f);
         public static Color magenta => new Color(1f, 0f, 1f);
+    }
+
+    public struct Quaternion
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Quaternion(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+    }
+
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 size;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            this.size = size;
+        }
+    }
+
+    /// The project's layers by name.
+    public struct LayerMask
+    {
+        private static readonly string[] s_layers = { "Default", "character_trigger" };
+
+        public static int NameToLayer(string layerName) => Array.IndexOf(s_layers, layerName);
     }
 
     public static class ColorUtility
@@ -74,6 +114,7 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Sin(float f) => (float)Math.Sin(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
     }
 }

@@ -25,11 +25,14 @@ namespace UnityEngine
 
         /// Copies a GameObject with its children and components; references inside the copied
         /// hierarchy point to the copies, everything else (materials, lists) is shared.
-        public static T Instantiate<T>(T original) where T : Object
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
+
+        /// The copy wakes only when it is active in its new parent's hierarchy.
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
-            GameObject copy = Copy(source, null, map);
+            GameObject copy = Copy(source, parent, map);
             copy.name = source.name + "(Clone)";
             foreach (Object obj in map.Values.ToList())
             {
@@ -58,6 +61,7 @@ namespace UnityEngine
             map[source.transform] = copy.transform;
             copy.transform.localPosition = source.transform.localPosition;
             copy.transform.localScale = source.transform.localScale;
+            copy.transform.localRotation = source.transform.localRotation;
             copy.transform.SetParent(parent, false);
             foreach (Component component in source.m_components.Where(c => !(c is Transform)))
             {
@@ -291,6 +295,8 @@ namespace UnityEngine
         public Transform parent { get; private set; }
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
+        /// Kept, but the stand-in's positions ignore rotation.
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
         public Vector3 position
         {

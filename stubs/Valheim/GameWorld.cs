@@ -29,13 +29,27 @@ public static class GameWorld
         new[] { "surtlings", "Surtling", "defeated_goblinking" }
     };
 
+    /// The stations, and the items of the rune stones' default recipes.
+    private static readonly string[] s_stations = { "piece_workbench", "piece_stonecutter", "forge" };
+    private static readonly string[] s_items =
+    {
+        "Stone", "Iron", "ElderBark", "SurtlingCore", "Chitin", "SerpentScale", "Silver", "Coal", "Resin",
+        "BlackMarble", "Wisp", "Eitr", "YggdrasilWood", "FineWood", "AmberPearl", "Ruby", "BlackMetal", "Needle", "Crystal"
+    };
+
     private static GameObject s_prefabs;
+    private static ZNetScene s_scene;
 
     public static void Start()
     {
         ZRoutedRpc.instance = new ZRoutedRpc();
+        Localization.instance = new Localization();
+        Localization.instance.SetupLanguage("English");
         new GameObject("ZNet").AddComponent<ZNet>();
-        new GameObject("ZNetScene").AddComponent<ZNetScene>();
+        // The scene holds the game's prefabs before it wakes.
+        var sceneObject = new GameObject("ZNetScene");
+        sceneObject.SetActive(false);
+        s_scene = sceneObject.AddComponent<ZNetScene>();
         new GameObject("ZoneSystem").AddComponent<ZoneSystem>();
         RandEventSystem events = new GameObject("RandEventSystem").AddComponent<RandEventSystem>();
         new GameObject("SpawnSystem").AddComponent<SpawnSystem>();
@@ -57,6 +71,21 @@ public static class GameWorld
             character.m_health = 500f;
             character.m_defeatSetGlobalKey = boss[2];
         }
+        foreach (string station in s_stations)
+        {
+            AddPrefab(station).AddComponent<CraftingStation>();
+        }
+        foreach (string item in s_items)
+        {
+            AddPrefab(item).AddComponent<ItemDrop>();
+        }
+        AddPrefab("Hammer").AddComponent<PieceTable>();
+        AddGuardStone();
+        GameObject demister = AddPrefab("dverger_demister");
+        GameObject field = Child(Child(demister, "_enabled"), "Particle System Force Field");
+        field.AddComponent<Demister>();
+        field.AddComponent<ParticleSystemForceField>();
+        sceneObject.SetActive(true);
         Game game = new GameObject("Game").AddComponent<Game>();
         game.m_playerPrefab = AddPrefab("Player");
         game.m_playerPrefab.AddComponent<ZNetView>();
@@ -67,11 +96,37 @@ public static class GameWorld
         new GameObject("Chat").AddComponent<Chat>();
     }
 
+    /// The ward stone: a piece with its area, markers, glowing model and light effect.
+    private static void AddGuardStone()
+    {
+        GameObject stone = AddPrefab("guard_stone");
+        stone.AddComponent<ZNetView>();
+        stone.AddComponent<Piece>().m_name = "$piece_guardstone";
+        stone.AddComponent<WearNTear>();
+        stone.AddComponent<PrivateArea>();
+        Child(stone, "AreaMarker");
+        Child(stone, "GuidePoint");
+        Child(stone, "PlayerBase");
+        var glow = new Material(Shader.Find("Standard")) { name = "guardstone_Glow" };
+        glow.SetColor("_Color", Color.white);
+        Child(stone, "new").AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "stone" }, glow };
+        GameObject way = Child(stone, "WayEffect");
+        way.SetActive(false);
+        way.AddComponent<ParticleSystem>();
+        way.AddComponent<Light>();
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
     /// A monster prefab in the scene, named as its prefab; only its copies wake.
     public static Character AddMob(string name)
     {
         GameObject prefab = AddPrefab(name);
-        ZNetScene.instance.m_prefabs.Add(prefab);
         prefab.AddComponent<ZNetView>();
         prefab.AddComponent<MonsterAI>();
         Character character = prefab.AddComponent<Character>();
@@ -88,6 +143,7 @@ public static class GameWorld
         }
         var prefab = new GameObject(name);
         prefab.transform.SetParent(s_prefabs.transform);
+        s_scene.m_prefabs.Add(prefab);
         return prefab;
     }
 }

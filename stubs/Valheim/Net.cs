@@ -2,6 +2,7 @@
 // stand-in's setting says, and owns every object it creates.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class ZNet : MonoBehaviour
@@ -36,7 +37,11 @@ public class ZDO
 
     public bool GetBool(int hash, bool defaultValue = false) => m_values.TryGetValue(hash, out object value) ? (bool)value : defaultValue;
 
+    public float GetFloat(int hash, float defaultValue = 0f) => m_values.TryGetValue(hash, out object value) ? (float)value : defaultValue;
+
     public void Set(int hash, bool value) => m_values[hash] = value;
+
+    public void Set(int hash, float value) => m_values[hash] = value;
 }
 
 public class ZDOMan
@@ -62,14 +67,35 @@ public class ZNetView : MonoBehaviour
     public static ZDO m_initZDO;
 
     public ZDO m_zdo;
+    private Dictionary<string, Delegate> m_functions;
 
     private void Awake()
     {
         m_zdo = m_initZDO ?? ZDOMan.instance.CreateNewZDO();
         m_initZDO = null;
+        m_functions = new Dictionary<string, Delegate>();
     }
 
     public ZDO GetZDO() => m_zdo;
+
+    public bool IsValid() => m_zdo != null;
+
+    /// This peer owns what it creates.
+    public bool IsOwner() => IsValid();
+
+    public void Register<T>(string name, Action<long, T> f) => m_functions[name] = f;
+
+    /// A call to the owner, which is this peer.
+    public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(Everybody, method, parameters);
+
+    /// A call to a peer or to everybody runs the handler here, if one is registered.
+    public void InvokeRPC(long targetID, string method, params object[] parameters)
+    {
+        if (m_functions.TryGetValue(method, out Delegate f))
+        {
+            f.DynamicInvoke(new object[] { 0L }.Concat(parameters).ToArray());
+        }
+    }
 }
 
 /// Calls by name between peers. A call to the owner or to everybody runs the handler here.

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public class Heightmap
+public class Heightmap : MonoBehaviour
 {
     [Flags]
     public enum Biome

@@ -173,7 +173,7 @@ namespace TrialsOfOdin.Tests
             LevelEffects effects = mob.gameObject.AddComponent<LevelEffects>();
             effects.m_character = mob;
             effects.m_mainRender = mob.gameObject.AddComponent<Renderer>();
-            effects.m_mainRender.sharedMaterials = new[] { new Material("boar") };
+            effects.m_mainRender.sharedMaterials = new[] { new Material(Shader.Find("boar")) };
             effects.m_baseEnableObject = new GameObject("base");
             for (int i = 1; i <= 8; i++)
             {

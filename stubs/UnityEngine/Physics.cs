@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine's colliders: their shape gives their bounds in the world.
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool isTrigger { get; set; }
+
+        public virtual Bounds bounds => new Bounds(transform.position, new Vector3());
+    }
+
+    public class SphereCollider : Collider
+    {
+        public float radius { get; set; } = 0.5f;
+
+        public override Bounds bounds => new Bounds(transform.position, Vector3.one * (2f * radius));
+    }
+}
