@@ -33,8 +33,6 @@ namespace UnityEngine
 
         public bool HasProperty(string name) => m_values.ContainsKey(name);
 
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
-
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
 
         public float GetFloat(string name) => m_values.TryGetValue(name, out object value) ? (float)value : 0f;
