@@ -9,12 +9,9 @@ public class Localization
 
     private readonly Dictionary<string, string> m_translations = new Dictionary<string, string>();
 
-    public string m_language = "";
-
     /// Chooses the language; mods add its words as it is set up.
     public void SetupLanguage(string language)
     {
-        m_language = language;
         m_translations.Clear();
     }
 

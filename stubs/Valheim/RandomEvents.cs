@@ -119,11 +119,11 @@ public class RandEventSystem : MonoBehaviour
     {
         if (!ZNet.instance.IsServer())
         {
-            m_randomEvent = m_events.Find(e => e.m_name == eventName)?.Clone();
+            m_randomEvent = null;
+            SetRandomEventByName(eventName, pos);
             if (m_randomEvent != null)
             {
                 m_randomEvent.m_time = time;
-                m_randomEvent.m_pos = pos;
             }
         }
     }

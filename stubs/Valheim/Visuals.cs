@@ -26,14 +26,17 @@ public class LevelEffects : MonoBehaviour
         SetupLevelVisualization(m_character.GetLevel());
     }
 
-    /// Level 2 and up take the setup at level - 2: its scale and its object.
+    /// Level 2 and up take the setup at level - 2, where there is one.
+    private LevelSetup SetupOf(int level) => level > 1 && m_levelSetups.Count >= level - 1 ? m_levelSetups[level - 2] : null;
+
+    /// The level's setup gives the scale and the object to show.
     public void SetupLevelVisualization(int level)
     {
-        if (level <= 1 || m_levelSetups.Count < level - 1)
+        LevelSetup setup = SetupOf(level);
+        if (setup == null)
         {
             return;
         }
-        LevelSetup setup = m_levelSetups[level - 2];
         transform.localScale = new Vector3(setup.m_scale, setup.m_scale, setup.m_scale);
         if (setup.m_enableObject)
         {
@@ -44,8 +47,7 @@ public class LevelEffects : MonoBehaviour
     /// The colour change of the character's level, as its ragdoll takes it.
     public void GetColorChanges(out float hue, out float saturation, out float value)
     {
-        int level = m_character.GetLevel();
-        LevelSetup setup = level > 1 && m_levelSetups.Count >= level - 1 ? m_levelSetups[level - 2] : new LevelSetup();
+        LevelSetup setup = SetupOf(m_character.GetLevel()) ?? new LevelSetup();
         hue = setup.m_hue;
         saturation = setup.m_saturation;
         value = setup.m_value;
