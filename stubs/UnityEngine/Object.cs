@@ -28,12 +28,18 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
         /// The copy wakes only when it is active in its new parent's hierarchy.
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, null);
+
+        /// The copy is placed before it wakes, as the game places a built piece.
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, null, position);
+
+        private static T Instantiate<T>(T original, Transform parent, Vector3? position) where T : Object
         {
             GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject copy = Copy(source, parent, map);
             copy.name = source.name + "(Clone)";
+            copy.transform.position = position ?? copy.transform.position;
             foreach (Object obj in map.Values.ToList())
             {
                 for (Type type = obj.GetType(); type != typeof(Object); type = type.BaseType)
@@ -98,6 +104,12 @@ namespace UnityEngine
             }
             if (obj is GameObject go)
             {
+                // Every behaviour hears OnDestroy while the others still live, as in the engine.
+                foreach (MonoBehaviour behaviour in go.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.m_awoken))
+                {
+                    behaviour.m_awoken = false;
+                    MonoBehaviour.Call(behaviour, "OnDestroy");
+                }
                 foreach (Transform child in go.transform.m_children.ToList())
                 {
                     DestroyImmediate(child.gameObject);

@@ -14,4 +14,11 @@ namespace UnityEngine
 
         public override Bounds bounds => new Bounds(transform.position, Vector3.one * (2f * radius));
     }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size { get; set; } = Vector3.one;
+
+        public override Bounds bounds => new Bounds(transform.position, size);
+    }
 }

@@ -94,7 +94,13 @@ public class WearNTear : MonoBehaviour
     public void Awake()
     {
         m_nview = GetComponent<ZNetView>();
+        m_nview.Register<float>("RPC_HealthChanged", RPC_HealthChanged);
         s_allInstances.Add(this);
+    }
+
+    /// Every peer shows the piece's new wear; the stand-in draws nothing.
+    private void RPC_HealthChanged(long sender, float health)
+    {
     }
 
     private void OnDestroy()

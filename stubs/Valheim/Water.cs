@@ -7,8 +7,9 @@ public class WaterVolume : MonoBehaviour
     public Heightmap m_heightmap;
     public float m_forceDepth = -1f;
     public MeshRenderer m_waterSurface;
-    private float[] m_normalizedDepth = new float[4];
-    private float m_oneDepth;
+    /// The stand-in's sea is deep at every corner.
+    private float[] m_normalizedDepth = { 1f, 1f, 1f, 1f };
+    private float m_oneDepth = 1f;
     private Collider m_collider;
 
     public void Start()

@@ -78,5 +78,66 @@ namespace RuneStones.Tests
             Assert.Equal(covered, WardMath.Covers(new[] { 0f, 0f, 50f, 0f, -100f }, radius, x, z));
             Assert.False(WardMath.Covers(new float[0], radius, x, z));
         }
+
+        [Theory]
+        [InlineData(0f, 30f, 10f, 1f, 0f)]
+        [InlineData(25f, 30f, 10f, 1f, 0.5f)]
+        [InlineData(25f, 30f, 0f, 1f, 0f)]
+        [InlineData(15f, 30f, 50f, 1f, 0.5f)]
+        [InlineData(30f, 30f, 10f, 1f, 1f)]
+        [InlineData(0f, 0f, 10f, 1f, 1f)]
+        [InlineData(0f, 30f, 10f, float.NaN, 1f)]
+        public void CalmFactorIsFullInsideAndRisesSmoothlyAcrossTheEdge(float distance, float radius, float edge, float strength, float factor)
+        {
+            Assert.Equal(factor, CalmMath.Factor(distance, radius, edge, strength), 5);
+            Assert.Equal(factor, CalmMath.FactorSqr(distance * distance, radius, edge, strength), 5);
+        }
+
+        [Fact]
+        public void CalmDepthsScaleEachCornerFromTheOriginalAndTrackOnlyFreeTiles()
+        {
+            float[] depths = new float[4];
+            float[][] factors = { new[] { 1f, 0.25f, -1f, float.NaN }, new[] { 0f, 0f, 0f, 0f }, new[] { 1f, 2f, 1f, 1f } };
+            var results = new List<float[]>();
+            foreach (float[] f in factors)
+            {
+                CalmDepth.Apply(new[] { 10f, 10f, 10f, 10f }, f, depths);
+                results.Add(depths.Append(CalmDepth.OneDepth(depths)).ToArray());
+            }
+
+            Assert.Equal(new[] { 10f, 2.5f, 0f, 10f, CalmDepth.NoSingleDepth }, results[0]);
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f }, results[1]);
+            Assert.Equal(new[] { false, false, true }, factors.Select(CalmDepth.IsIdentity));
+            Assert.Equal(new[] { true, false, false }, new[] { CalmDepth.Tracks(true, -1f), CalmDepth.Tracks(true, 0f), CalmDepth.Tracks(false, -1f) });
+            Assert.Equal((1, 1, -1, -1), (CalmDepth.SignX(1), CalmDepth.SignZ(1), CalmDepth.SignX(3), CalmDepth.SignZ(3)));
+        }
+
+        [Theory]
+        [InlineData(50f, 200f, 2f, 0.5f, 54f)]
+        [InlineData(50f, 200f, 100f, 0.01f, 52f)]
+        [InlineData(99f, 100f, 2f, 0.5f, 100f)]
+        [InlineData(0f, 100f, 2f, 0.5f, 0f)]
+        [InlineData(100f, 100f, 2f, 0.5f, 100f)]
+        [InlineData(50f, 0f, 2f, 0.5f, 50f)]
+        [InlineData(50f, 100f, float.NaN, 0.5f, 50f)]
+        public void RepairHealsTheSmallerOfTheAskedAndAllowedShareUpToFull(float current, float max, float percent, float fraction, float healed)
+        {
+            Assert.Equal(healed, RepairMath.Heal(current, max, fraction, RepairMath.Fraction(percent)), 4);
+        }
+
+        [Fact]
+        public void RepairPicksTheMostDamagedThenTheNearestWithinTheRadius()
+        {
+            RepairCandidate[] candidates =
+            {
+                new RepairCandidate(0, 0.6f, 5f), new RepairCandidate(1, 0.3f, 8f), new RepairCandidate(2, 0.3f, 5f),
+                new RepairCandidate(3, 1f, 1f), new RepairCandidate(4, 0.1f, 25f), new RepairCandidate(5, 0f, 1f)
+            };
+
+            Assert.Equal(new[] { 2, 1 }, RepairPicker.Pick(candidates, 20f, 2));
+            Assert.Equal(new[] { 2, 1, 0 }, RepairPicker.Pick(candidates, 20f, 10));
+            Assert.Empty(RepairPicker.Pick(candidates, 20f, 0));
+            Assert.Equal(new[] { false, true, true, false }, new[] { RepairPicker.IsDue(9f, 10f), RepairPicker.IsDue(10f, 10f), RepairPicker.IsDue(1f, float.NaN), RepairPicker.IsDue(0f, 0.5f) });
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Configuration;
+using HarmonyLib;
 using Jotunn.Managers;
 using RuneStones.Core;
 using UnityEngine;
@@ -21,7 +22,24 @@ namespace RuneStones.Tests
 
         private static GameObject Prefab(RuneKind kind) => ZNetScene.instance.GetPrefab(RuneCatalog.Get(kind)!.Prefab);
 
-        private static GameObject Place(RuneKind kind) => Object.Instantiate(Prefab(kind));
+        private static GameObject Place(RuneKind kind, float x = 0f) => Object.Instantiate(Prefab(kind), new Vector3(x, 0f, 0f), Quaternion.identity);
+
+        private static WearNTear Damaged(float x, float health)
+        {
+            GameObject piece = Object.Instantiate(ZNetScene.instance.GetPrefab("guard_stone"), new Vector3(x, 0f, 0f), Quaternion.identity);
+            piece.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_health, health);
+            return piece.GetComponent<WearNTear>();
+        }
+
+        private static float Health(WearNTear piece) => piece.GetComponent<ZNetView>().GetZDO().GetFloat(ZDOVars.s_health);
+
+        private static void RunSeconds(int seconds)
+        {
+            for (int i = 0; i < seconds; i++)
+            {
+                Frames.Run(1f);
+            }
+        }
 
         [Fact]
         public void StartBindsAdminOnlySettingsAndTranslationsAndChecksThePatches()
@@ -149,6 +167,162 @@ namespace RuneStones.Tests
                     Assert.Equal(new Color(r, g, b) * (2f * glow), rune.GetColor("_EmissionColor"));
                 }
             }
+        }
+
+        [Fact]
+        public void RepairHealsTheMostDamagedPiecesNearTheStoneEachInterval()
+        {
+            WearNTear[] pieces = { Damaged(1005f, 60f), Damaged(1010f, 40f), Damaged(1030f, 50f) };
+            Settings.RepairMaxPieces.Value = 1;
+            GameObject stone = Place(RuneKind.Repair, 1000f);
+
+            RunSeconds(11);
+            float[] first = pieces.Select(Health).ToArray();
+            Settings.RepairMaxPieces.Value = RepairMath.DefaultMaxPieces;
+            RunSeconds(10);
+            Object.Destroy(stone);
+            Frames.Run();
+
+            Assert.Equal(new[] { 60f, 42f, 50f }, first);
+            Assert.Equal(new[] { 62f, 44f, 50f }, pieces.Select(Health));
+        }
+
+        [Fact]
+        public void APiecesOwnerCapsTheHealByItsOwnSettingsAndTellsEverybody()
+        {
+            WearNTear piece = Damaged(1500f, 50f);
+            var told = new List<float>();
+            piece.GetComponent<ZNetView>().Register<float>("RPC_HealthChanged", (_, health) => told.Add(health));
+
+            RepairRpc.Send(piece, 0.5f);
+            Settings.Of(RuneKind.Repair).Enabled.Value = false;
+            RepairRpc.Send(piece, 0.5f);
+            Settings.Of(RuneKind.Repair).Enabled.Value = true;
+            Settings.RepairHealPercent.Value = 100f;
+            RepairRpc.Send(piece, 0.5f);
+            RepairRpc.Send(piece, 0.5f);
+            RepairRpc.Send(piece, 0.5f);
+            Settings.RepairHealPercent.Value = RepairMath.DefaultHealPercent;
+            Frames.Run();
+
+            Assert.Equal(new[] { 52f, 100f }, told);
+            Assert.Equal(100f, Health(piece));
+        }
+
+        [Fact]
+        public void CalmStillsWavesAndWaterTilesNearTheStoneUntilItGoesOrIsTurnedOff()
+        {
+            WaterVolume near = Water(3000f), far = Water(3256f);
+            Frames.Run();
+            GameObject stone = Place(RuneKind.Calm, 3000f);
+            float Wave(float x) => near.CalcWave(new Vector3(x, 0f, 0f), 1f, 0.5f, 1f, 1f);
+            float[] calmed = { Wave(3000f), Wave(3025f), Wave(3040f) };
+            float[] nearDepths = Depths(near), farDepths = Depths(far);
+            float oneDepth = Traverse.Create(near).Field<float>("m_oneDepth").Value;
+            Settings.Of(RuneKind.Calm).Enabled.Value = false;
+            Frames.Run();
+            float[] off = Depths(near);
+            Settings.Of(RuneKind.Calm).Enabled.Value = true;
+            Frames.Run();
+            float onAgain = Depths(near)[0];
+            Object.Destroy(stone);
+            Frames.Run();
+
+            Assert.Equal((0f, Wave(3040f)), (calmed[0], calmed[2]));
+            Assert.Equal(0.5f * Wave(3025f), calmed[1], 5);
+            Assert.NotEqual(0f, Wave(3000f));
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f, 0f }, nearDepths.Append(oneDepth).Append(onAgain));
+            Assert.All(new[] { farDepths, off, Depths(near) }, depths => Assert.Equal(new[] { 1f, 1f, 1f, 1f }, depths));
+        }
+
+        private static WaterVolume Water(float x)
+        {
+            var tile = new GameObject("WaterVolume");
+            tile.transform.position = new Vector3(x, 0f, 0f);
+            tile.AddComponent<BoxCollider>().size = new Vector3(64f, 10f, 64f);
+            WaterVolume volume = tile.AddComponent<WaterVolume>();
+            volume.m_heightmap = tile.AddComponent<Heightmap>();
+            volume.m_waterSurface = tile.AddComponent<MeshRenderer>();
+            volume.m_waterSurface.sharedMaterials = new[] { new Material(Shader.Find("Custom/Water")) };
+            return volume;
+        }
+
+        private static float[] Depths(WaterVolume volume) => (float[])Traverse.Create(volume).Field<float[]>("m_normalizedDepth").Value.Clone();
+
+        [Fact]
+        public void WardRefusesSpawnPointsWithinItsRadiusUntilItGoes()
+        {
+            SpawnSystem spawns = new GameObject("SpawnSystem").AddComponent<SpawnSystem>();
+            bool Good(float x)
+            {
+                Vector3 point = new Vector3(x, 0f, 5f);
+                return spawns.IsSpawnPointGood(new SpawnSystem.SpawnData(), ref point);
+            }
+            bool before = Good(5010f);
+            GameObject stone = Place(RuneKind.Ward, 5000f);
+            bool[] warded = { Good(5010f), Good(4975f), Good(5030f) };
+            Settings.Of(RuneKind.Ward).Enabled.Value = false;
+            Frames.Run();
+            bool off = Good(5010f);
+            Settings.Of(RuneKind.Ward).Enabled.Value = true;
+            Frames.Run();
+            bool onAgain = Good(5010f);
+            Object.Destroy(stone);
+            Frames.Run();
+
+            Assert.Equal((true, false, false, true), (before, warded[0], warded[1], warded[2]));
+            Assert.Equal((true, false, true), (off, onAgain, Good(5010f)));
+        }
+
+        [Fact]
+        public void HearthAndClarityReachTheirRadiusAndAreOffWhenTheRuneIs()
+        {
+            Transform heat = Place(RuneKind.Hearth, 7000f).transform.Find(RuneStone.AreaChild);
+            Transform demister = Place(RuneKind.Clarity, 7000f).transform.Find(RuneStone.DemisterChild);
+            Settings.Of(RuneKind.Hearth).Radius!.Value = 14f;
+            Settings.Of(RuneKind.Clarity).Radius!.Value = 35f;
+            Frames.Run();
+            (float, float) radii = (heat.GetComponent<SphereCollider>().radius, demister.GetComponent<ParticleSystemForceField>().endRange);
+            bool[] on = { heat.gameObject.activeSelf, demister.gameObject.activeSelf, heat.GetComponent<EffectArea>().m_type == EffectArea.Type.Heat, demister.GetComponent<Demister>() != null };
+            Settings.Of(RuneKind.Hearth).Enabled.Value = false;
+            Settings.Of(RuneKind.Clarity).Enabled.Value = false;
+            Frames.Run();
+            bool[] off = { heat.gameObject.activeSelf, demister.gameObject.activeSelf };
+            foreach (RuneKind kind in new[] { RuneKind.Hearth, RuneKind.Clarity })
+            {
+                Settings.Of(kind).Enabled.Value = true;
+                Settings.Of(kind).Radius!.Value = (float)Settings.Of(kind).Radius!.DefaultValue;
+            }
+            Frames.Run();
+
+            Assert.Equal((14f, 35f), radii);
+            Assert.All(on, Assert.True);
+            Assert.All(off, Assert.False);
+            Assert.True(heat.gameObject.activeSelf && demister.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ComfortStoneGivesItsBonusInTheGamesComfortSetAndLeavesItWhenOffOrDestroyed()
+        {
+            HashSet<Piece> comfort = Traverse.Create<Piece>().Field<HashSet<Piece>>("s_allComfortPieces").Value;
+            GameObject stone = Place(RuneKind.Comfort, 8000f);
+            Piece piece = stone.GetComponent<Piece>();
+            (int, bool) placed = (piece.m_comfort, comfort.Contains(piece));
+            Settings.ComfortBonus.Value = 4;
+            Frames.Run();
+            int raised = piece.m_comfort;
+            Settings.Of(RuneKind.Comfort).Enabled.Value = false;
+            Frames.Run();
+            (int, bool) off = (piece.m_comfort, comfort.Contains(piece));
+            Settings.Of(RuneKind.Comfort).Enabled.Value = true;
+            Settings.ComfortBonus.Value = 2;
+            Frames.Run();
+            bool onAgain = comfort.Contains(piece);
+            Object.Destroy(stone);
+            Frames.Run();
+
+            Assert.Equal(((2, true), 4, (0, false), true), (placed, raised, off, onAgain));
+            Assert.DoesNotContain(piece, comfort);
         }
     }
 }
