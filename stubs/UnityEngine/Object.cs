@@ -39,7 +39,10 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject copy = Copy(source, parent, map);
             copy.name = source.name + "(Clone)";
-            copy.transform.position = position ?? copy.transform.position;
+            if (position.HasValue)
+            {
+                copy.transform.position = position.Value;
+            }
             foreach (Object obj in map.Values.ToList())
             {
                 for (Type type = obj.GetType(); type != typeof(Object); type = type.BaseType)
