@@ -14,6 +14,11 @@ public sealed class GameFixture
     {
         Console.SetOut(Log);
         Paths.GameRootPath = Directory.CreateTempSubdirectory().FullName;
+        // The test project's own .cfg files are the configs the game starts with.
+        foreach (string cfg in Directory.GetFiles(AppContext.BaseDirectory, "*.cfg"))
+        {
+            File.Copy(cfg, Path.Combine(Directory.CreateDirectory(Paths.ConfigPath).FullName, Path.GetFileName(cfg)));
+        }
         Chainloader.Start(AppContext.BaseDirectory);
         GameWorld.Start();
         StartLog = Log.ToString();

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BepInEx.Logging;
 
 namespace BepInEx.Configuration
 {
@@ -102,6 +103,7 @@ namespace BepInEx.Configuration
 
     public sealed class ConfigFile
     {
+        private static readonly ManualLogSource s_log = Logger.CreateLogSource("BepInEx");
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> m_entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         private readonly Dictionary<ConfigDefinition, string> m_read = new Dictionary<ConfigDefinition, string>();
 
@@ -142,7 +144,8 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
 
-        /// Binds an entry once: the value in the file wins over the default.
+        /// Binds an entry once: the value in the file wins over the default, unless it does not
+        /// read as the entry's type.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
             var definition = new ConfigDefinition(section, key);
@@ -157,7 +160,19 @@ namespace BepInEx.Configuration
                 Description = configDescription ?? new ConfigDescription(""),
                 DefaultValue = defaultValue
             };
-            entry.Load(m_read.TryGetValue(definition, out string text) ? ConfigEntry<T>.Parse(text) : defaultValue);
+            T value = defaultValue;
+            if (m_read.TryGetValue(definition, out string text))
+            {
+                try
+                {
+                    value = ConfigEntry<T>.Parse(text);
+                }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+                {
+                    s_log.LogWarning($"[{section}] {key} = {text} in {ConfigFilePath} does not read as {typeof(T).Name}; the default {Text(defaultValue)} is kept. {e.Message}");
+                }
+            }
+            entry.Load(value);
             m_entries[definition] = entry;
             if (SaveOnConfigSet)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's object model: Object with Unity's null rule, GameObject,
 // Component, Behaviour, MonoBehaviour and Transform, with Instantiate and Destroy.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +11,7 @@ namespace UnityEngine
     public class Object
     {
         private static readonly List<Object> s_pendingDestroy = new List<Object>();
+        private static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         internal bool m_destroyed;
         private string m_name = "";
 
@@ -23,8 +25,10 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
-        /// Copies a GameObject with its children and components; references inside the copied
-        /// hierarchy point to the copies, everything else (materials, lists) is shared.
+        /// Copies a GameObject with its children and components, as the engine copies serialized
+        /// fields: the copy gets its own arrays and lists, and its own copies of the plain objects
+        /// in them; references into the copied hierarchy, at any depth, point to the copies, and
+        /// engine objects outside it (materials, prefabs) stay shared.
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
         /// The copy wakes only when it is active in its new parent's hierarchy.
@@ -45,22 +49,55 @@ namespace UnityEngine
             }
             foreach (Object obj in map.Values.ToList())
             {
-                for (Type type = obj.GetType(); type != typeof(Object); type = type.BaseType)
-                {
-                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (field.GetValue(obj) is Object target && map.TryGetValue(target, out Object mapped))
-                        {
-                            field.SetValue(obj, mapped);
-                        }
-                    }
-                }
+                CopyFields(obj, map);
             }
             if (copy.activeInHierarchy)
             {
                 copy.Wake();
             }
             return (T)map[original];
+        }
+
+        private static void CopyFields(object obj, Dictionary<Object, Object> map)
+        {
+            for (Type type = obj.GetType(); type != typeof(Object) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(obj, CopyValue(field.GetValue(obj), map, false));
+                }
+            }
+        }
+
+        /// A field's value or an element's in the copy; a plain object is copied only as an
+        /// element of an array or list.
+        private static object CopyValue(object value, Dictionary<Object, Object> map, bool element)
+        {
+            switch (value)
+            {
+                case Object target:
+                    return map.TryGetValue(target, out Object mapped) ? mapped : target;
+                case Array array:
+                    var arrayCopy = (Array)array.Clone();
+                    for (int i = 0; i < arrayCopy.Length; i++)
+                    {
+                        arrayCopy.SetValue(CopyValue(array.GetValue(i), map, true), i);
+                    }
+                    return arrayCopy;
+                case IList list when list.GetType().IsGenericType && list.GetType().GetGenericTypeDefinition() == typeof(List<>):
+                    var listCopy = (IList)Activator.CreateInstance(list.GetType());
+                    foreach (object item in list)
+                    {
+                        listCopy.Add(CopyValue(item, map, true));
+                    }
+                    return listCopy;
+                case object plain when element && plain.GetType().IsClass && plain.GetType().Assembly != typeof(object).Assembly:
+                    object copy = s_memberwiseClone.Invoke(plain, null);
+                    CopyFields(copy, map);
+                    return copy;
+                default:
+                    return value;
+            }
         }
 
         private static GameObject Copy(GameObject source, Transform parent, Dictionary<Object, Object> map)

@@ -54,6 +54,7 @@ public static class GameWorld
         RandEventSystem events = new GameObject("RandEventSystem").AddComponent<RandEventSystem>();
         new GameObject("SpawnSystem").AddComponent<SpawnSystem>();
         new GameObject("Minimap").AddComponent<Minimap>();
+        new GameObject("EnemyHud").AddComponent<EnemyHud>();
         foreach (string mob in new[] { "Ghost", "Wraith", "Deathsquito" })
         {
             AddMob(mob);
@@ -123,7 +124,8 @@ public static class GameWorld
         return child;
     }
 
-    /// A monster prefab in the scene, named as its prefab; only its copies wake.
+    /// A monster prefab in the scene, named as its prefab; only its copies wake. Its visual
+    /// shows its level: a base object, and at levels 2 and 3 a star, a larger scale and a colour.
     public static Character AddMob(string name)
     {
         GameObject prefab = AddPrefab(name);
@@ -131,6 +133,19 @@ public static class GameWorld
         prefab.AddComponent<MonsterAI>();
         Character character = prefab.AddComponent<Character>();
         character.m_name = name;
+        GameObject visual = Child(prefab, "Visual");
+        LevelEffects effects = visual.AddComponent<LevelEffects>();
+        effects.m_character = character;
+        effects.m_mainRender = visual.AddComponent<MeshRenderer>();
+        effects.m_mainRender.sharedMaterials = new[] { new Material(Shader.Find("Custom/Creature")) { name = name } };
+        effects.m_baseEnableObject = Child(visual, "Base");
+        for (int level = 2; level <= 3; level++)
+        {
+            GameObject star = Child(visual, "Level" + level);
+            star.SetActive(false);
+            float step = (level - 1) * 0.1f;
+            effects.m_levelSetups.Add(new LevelEffects.LevelSetup { m_scale = 1f + step, m_hue = -step, m_saturation = step, m_value = step, m_enableObject = star });
+        }
         return character;
     }
 

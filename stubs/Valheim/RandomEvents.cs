@@ -171,7 +171,8 @@ public class SpawnSystem : MonoBehaviour
         }
     }
 
-    /// Tops each spawn up to its count at the event's place, each mob at a level in its range.
+    /// Tops each spawn up to its count at the event's place; a mob rolled above level 1 is set
+    /// to that level.
     public void UpdateSpawnList(List<SpawnData> spawners, bool eventSpawners)
     {
         Vector3 center = RandEventSystem.instance.GetCurrentRandomEvent()?.m_pos ?? transform.position;
@@ -185,7 +186,11 @@ public class SpawnSystem : MonoBehaviour
                 {
                     GameObject mob = Instantiate(spawn.m_prefab);
                     mob.transform.position = spawnPoint;
-                    mob.GetComponent<Character>().SetLevel(UnityEngine.Random.Range(spawn.m_minLevel, spawn.m_maxLevel + 1));
+                    int level = UnityEngine.Random.Range(spawn.m_minLevel, spawn.m_maxLevel + 1);
+                    if (level > 1)
+                    {
+                        mob.GetComponent<Character>().SetLevel(level);
+                    }
                     mob.GetComponent<BaseAI>().m_eventCreature = eventSpawners;
                 }
             }

@@ -63,7 +63,14 @@ public class EnemyHud : MonoBehaviour
         public Transform m_level3;
     }
 
+    public static EnemyHud instance;
+
     public readonly Dictionary<Character, HudData> m_huds = new Dictionary<Character, HudData>();
+
+    private void Awake()
+    {
+        instance = this;
+    }
 
     private void Update()
     {

@@ -58,6 +58,15 @@ namespace RuneStones.Tests
         }
 
         [Fact]
+        public void StartKeepsTheDefaultOfAValueThatDoesNotReadAndReadsTheRest()
+        {
+            Assert.Contains("[Warning: BepInEx] [Hearth] Radius = abc in ", game.StartLog);
+            Assert.Equal(10f, Settings.Of(RuneKind.Hearth).Radius!.Value);
+            Assert.Equal("BlackMarble:10, Wisp:10, Eitr:5, Crystal:1", Settings.Of(RuneKind.Clarity).Recipe.Value);
+            Assert.Equal(10, Prefab(RuneKind.Clarity).GetComponent<Piece>().m_resources[0].m_amount);
+        }
+
+        [Fact]
         public void SixPiecesAreBuiltFromTheWardStoneAndAddedToTheHammer()
         {
             Assert.Contains("Рунные камни: зарегистрировано построек 6 из 6: elralix_runestone_repair, elralix_runestone_calm, elralix_runestone_hearth, elralix_runestone_clarity, elralix_runestone_comfort, elralix_runestone_ward.", game.StartLog);
@@ -232,13 +241,20 @@ namespace RuneStones.Tests
             Assert.Equal(0.5f * Wave(3025f), calmed[1], 5);
             Assert.NotEqual(0f, Wave(3000f));
             Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f, 0f }, nearDepths.Append(oneDepth).Append(onAgain));
-            Assert.All(new[] { farDepths, off, Depths(near) }, depths => Assert.Equal(new[] { 1f, 1f, 1f, 1f }, depths));
+            Assert.All(new[] { farDepths, off, Depths(near), Depths(s_tilePrefab) }, depths => Assert.Equal(new[] { 1f, 1f, 1f, 1f }, depths));
         }
 
-        private static WaterVolume Water(float x)
+        private static readonly WaterVolume s_tilePrefab = TilePrefab();
+
+        private static WaterVolume Water(float x) => Object.Instantiate(s_tilePrefab, new Vector3(x, 0f, 0f), Quaternion.identity);
+
+        /// A water tile prefab under an inactive holder, so that only its copies wake.
+        private static WaterVolume TilePrefab()
         {
             var tile = new GameObject("WaterVolume");
-            tile.transform.position = new Vector3(x, 0f, 0f);
+            var holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            tile.transform.SetParent(holder.transform);
             tile.AddComponent<BoxCollider>().size = new Vector3(64f, 10f, 64f);
             WaterVolume volume = tile.AddComponent<WaterVolume>();
             volume.m_heightmap = tile.AddComponent<Heightmap>();

@@ -27,7 +27,7 @@ namespace TrialsOfOdin.Tests
 
         private string Log => game.Log.ToString();
 
-        private static Character Boss(string name) =>
+        private static Character Spawn(string name) =>
             UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(name)).GetComponent<Character>();
 
         private static Character Mob()
@@ -83,7 +83,7 @@ namespace TrialsOfOdin.Tests
         [Fact]
         public void BossHitsAreScaledByDifficulty()
         {
-            Character boss = Boss("Eikthyr");
+            Character boss = Spawn("Eikthyr");
             Character victim = Mob();
             victim.SetMaxHealth(100f);
 
@@ -98,7 +98,7 @@ namespace TrialsOfOdin.Tests
         [InlineData("Bonemass", 500f * 1.8f * 0.65f)]
         public void BossMaxHealthIsScaledByTheForcedPlayerCount(string boss, float health)
         {
-            Assert.Equal(health, Boss(boss).GetMaxHealth(), 3);
+            Assert.Equal(health, Spawn(boss).GetMaxHealth(), 3);
         }
 
         [Fact]
@@ -153,7 +153,7 @@ namespace TrialsOfOdin.Tests
         [InlineData("Bonemass", 10f * 1.8f * 0.45f)]
         public void BossSpeedIsScaledAndItsStatsLogged(string name, float speed)
         {
-            Character boss = Boss(name);
+            Character boss = Spawn(name);
 
             Assert.Equal(speed, boss.m_speed, 3);
             Assert.Equal(1, boss.GetLevel());
@@ -165,29 +165,23 @@ namespace TrialsOfOdin.Tests
         [InlineData(5, 1)]
         [InlineData(7, 1)]
         [InlineData(8, 2)]
-        [InlineData(10, 0)]
+        [InlineData(10, 2)]
+        [InlineData(11, 0)]
         public void LevelsMapToStarTiersForLooksAndColours(int level, int tier)
         {
-            Character mob = Mob();
+            Character mob = Spawn("Boar");
             mob.SetLevel(level);
-            LevelEffects effects = mob.gameObject.AddComponent<LevelEffects>();
-            effects.m_character = mob;
-            effects.m_mainRender = mob.gameObject.AddComponent<Renderer>();
-            effects.m_mainRender.sharedMaterials = new[] { new Material(Shader.Find("boar")) };
-            effects.m_baseEnableObject = new GameObject("base");
-            for (int i = 1; i <= 8; i++)
-            {
-                effects.m_levelSetups.Add(new LevelEffects.LevelSetup { m_scale = 1f + i / 10f, m_hue = i, m_enableObject = new GameObject("star") });
-                effects.m_levelSetups[^1].m_enableObject.SetActive(false);
-            }
+            LevelEffects effects = mob.GetComponentsInChildren<LevelEffects>()[0];
 
             effects.SetupLevelVisualization(level);
             effects.GetColorChanges(out float hue, out _, out _);
 
+            LevelEffects.LevelSetup setup = tier > 0 ? effects.m_levelSetups[tier - 1] : new LevelEffects.LevelSetup();
             Assert.Equal(tier == 0, effects.m_baseEnableObject.activeSelf);
-            Assert.Equal(tier > 0 ? 1f + tier / 10f : 1f, mob.transform.localScale.x, 3);
-            Assert.Equal(tier, hue);
-            Assert.Equal(tier, effects.m_mainRender.sharedMaterials[0].GetFloat("_Hue"));
+            Assert.Equal(tier == 2, effects.transform.Find("Level3").gameObject.activeSelf);
+            Assert.Equal(setup.m_scale, effects.transform.localScale.x);
+            Assert.Equal(setup.m_hue, hue);
+            Assert.Equal(setup.m_hue, effects.m_mainRender.sharedMaterials[0].GetFloat("_Hue"));
         }
 
         [Theory]
@@ -198,12 +192,40 @@ namespace TrialsOfOdin.Tests
         {
             Character mob = Mob();
             mob.SetLevel(level);
-            EnemyHud hud = new GameObject("EnemyHud").AddComponent<EnemyHud>();
 
-            hud.UpdateHuds(Player.m_localPlayer, 0.02f);
+            EnemyHud.instance.UpdateHuds(Player.m_localPlayer, 0.02f);
 
-            Assert.Equal(level2, hud.m_huds[mob].m_level2.gameObject.activeSelf);
-            Assert.Equal(level3, hud.m_huds[mob].m_level3.gameObject.activeSelf);
+            Assert.Equal(level2, EnemyHud.instance.m_huds[mob].m_level2.gameObject.activeSelf);
+            Assert.Equal(level3, EnemyHud.instance.m_huds[mob].m_level3.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void RaidMobsOnTheHighBandKeepTheirLevelAndShowTheTopLooksAndHudIcon()
+        {
+            Config.HighLevelChance.Value = 100;
+            Config.MedLevelChance.Value = 0;
+            Config.LowLevelChance.Value = 0;
+
+            RandEventSystem.instance.SetRandomEventByName("army_eikthyr", new Vector3(9000f, 0f, 0f));
+            Frames.Run();
+            Frames.Run();
+            RandEventSystem.instance.m_randomEvent = null;
+            Character[] boars = Character.s_characters.FindAll(c => c.name == "Boar(Clone)" && c.transform.position.x > 8000f).ToArray();
+            Config.HighLevelChance.Value = 1;
+            Config.MedLevelChance.Value = 4;
+            Config.LowLevelChance.Value = 95;
+
+            Assert.Equal(3, boars.Length);
+            Assert.All(boars, boar =>
+            {
+                Assert.InRange(boar.GetLevel(), 8, 10);
+                LevelEffects effects = boar.GetComponentsInChildren<LevelEffects>()[0];
+                effects.GetColorChanges(out float hue, out _, out _);
+                LevelEffects.LevelSetup top = effects.m_levelSetups[1];
+                Assert.Equal((top.m_scale, top.m_hue, true, false), (effects.transform.localScale.x, hue, effects.transform.Find("Level3").gameObject.activeSelf, effects.m_baseEnableObject.activeSelf));
+                Assert.Equal(top.m_hue, effects.m_mainRender.sharedMaterials[0].GetFloat("_Hue"));
+                Assert.True(EnemyHud.instance.m_huds[boar].m_level3.gameObject.activeSelf);
+            });
         }
 
         [Theory]
@@ -212,7 +234,7 @@ namespace TrialsOfOdin.Tests
         public void BossAtHalfHealthEnragesOnceOnTheServer(bool server, float attackInterval)
         {
             ZNet.instance.m_isServer = server;
-            Character boss = Boss("Eikthyr");
+            Character boss = Spawn("Eikthyr");
 
             Hit(boss, 400f);
             Assert.Equal(2f, boss.GetComponent<MonsterAI>().m_minAttackInterval);
@@ -226,7 +248,7 @@ namespace TrialsOfOdin.Tests
         public void BossAddsStartTheBossRaidOncePerFight()
         {
             Config.EnableBossAdds.Value = true;
-            Character boss = Boss("Bonemass");
+            Character boss = Spawn("Bonemass");
             boss.transform.position = new Vector3(10f, 0f, 5f);
 
             Hit(boss, 1f);
@@ -237,7 +259,7 @@ namespace TrialsOfOdin.Tests
             Assert.Null(RandEventSystem.instance.m_randomEvent);
 
             Hit(boss, 1000f);
-            Hit(Boss("Bonemass"), 1f);
+            Hit(Spawn("Bonemass"), 1f);
             Config.EnableBossAdds.Value = false;
             Assert.Equal(EventNames.Bonemass, RandEventSystem.instance.m_randomEvent.m_name);
         }
@@ -252,7 +274,7 @@ namespace TrialsOfOdin.Tests
             Player near = OtherPlayer(150f, 2L);
             Player far = OtherPlayer(250f, 3L);
 
-            Hit(Boss("Dragon"), 10000f);
+            Hit(Spawn("Dragon"), 10000f);
             UnityEngine.Object.DestroyImmediate(near.gameObject);
             UnityEngine.Object.DestroyImmediate(far.gameObject);
 

@@ -78,7 +78,7 @@ public static class DifficultyIncreases
 				level = 2;
 			}
 			else if (level > (Configurator.TrialsOfOdinConfig.HighLevelStart.Value - 1) &&
-			         level < Configurator.TrialsOfOdinConfig.HighestLevel.Value)
+			         level <= Configurator.TrialsOfOdinConfig.HighestLevel.Value)
 			{
 				level = 3;
 			}
@@ -158,7 +158,7 @@ public static class DifficultyIncreases
 				level = 2;
 			}
 			else if (level > (Configurator.TrialsOfOdinConfig.HighLevelStart.Value - 1) &&
-			         level < Configurator.TrialsOfOdinConfig.HighestLevel.Value)
+			         level <= Configurator.TrialsOfOdinConfig.HighestLevel.Value)
 			{
 				level = 3;
 			}
