@@ -23,7 +23,7 @@ namespace BepInExPlugin
             {
                 __instance.m_damageInterval = 2f;
                 __instance.m_totalDamage = Mathf.Max(__instance.m_totalDamage, damage);
-                int tickCount = (int)(__instance.m_ttl / 1f);
+                int tickCount = (int)Mathf.Max(1f, __instance.m_ttl / __instance.m_damageInterval);
                 float damagePerTick = __instance.m_totalDamage / (float)tickCount;
                 __instance.m_damage.m_fire = damagePerTick;
                 __instance.ResetTime();
@@ -43,7 +43,7 @@ namespace BepInExPlugin
                     __instance.m_damageLeft = damage;
                     float ttlPerDamage = __instance.m_character.IsPlayer() ? __instance.m_TTLPerDamagePlayer : __instance.m_TTLPerDamage;
                     __instance.m_ttl = __instance.m_baseTTL + Mathf.Pow(__instance.m_damageLeft * ttlPerDamage, __instance.m_TTLPower);
-                    int tickCount = (int)(__instance.m_ttl / 1f);
+                    int tickCount = (int)Mathf.Max(1f, __instance.m_ttl / __instance.m_damageInterval);
                     __instance.m_damagePerHit = __instance.m_damageLeft / (float)tickCount;
                     __instance.ResetTime();
                 }

@@ -37,7 +37,7 @@ public class TrialsOfOdinPlugin : BaseUnityPlugin
 		TrialsOfOdinConfig = new ConfigFile(Path.Combine(Paths.ConfigPath, "OdinConfig.cfg"), true) { SaveOnConfigSet = true };
 		Configurator.Init();
 		
-		if (Configurator.TrialsOfOdinConfig.IgnoreVersionCheck.Value)
+		if (!Configurator.TrialsOfOdinConfig.IgnoreVersionCheck.Value)
 		{
 			var gameVersion = $"{Version.m_major}.{Version.m_minor}.{Version.m_patch}";
 			if (gameVersion.Contains("@"))

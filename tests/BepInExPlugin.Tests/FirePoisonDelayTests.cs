@@ -23,17 +23,22 @@ namespace BepInExPlugin.Tests
             var fire = new SE_Burning { m_ttl = 5.5f, m_totalDamage = 4f, m_time = 3f };
 
             fire.AddFireDamage(10f);
-            // 10, not the game's 4 + 10, over 5 whole seconds.
+            // 10, not the game's 4 + 10, over the 2 ticks of 2 seconds in 5.5 seconds.
             Assert.Equal(2f, fire.m_damageInterval);
             Assert.Equal(10f, fire.m_totalDamage);
-            Assert.Equal(2f, fire.m_damage.m_fire);
+            Assert.Equal(5f, fire.m_damage.m_fire);
             Assert.Equal(0f, fire.m_time);
 
             fire.m_time = 1f;
             fire.AddFireDamage(5f);
             Assert.Equal(10f, fire.m_totalDamage);
-            Assert.Equal(2f, fire.m_damage.m_fire);
+            Assert.Equal(5f, fire.m_damage.m_fire);
             Assert.Equal(0f, fire.m_time);
+
+            // Under one tick, the whole total in one.
+            fire.m_ttl = 0.5f;
+            fire.AddFireDamage(5f);
+            Assert.Equal(10f, fire.m_damage.m_fire);
         }
 
         [Fact]
@@ -46,11 +51,11 @@ namespace BepInExPlugin.Tests
             };
 
             poison.AddDamage(8f);
-            // Time = 1 + (8 * 2) ^ 0.5 = 5; 8 damage over 5 whole seconds.
+            // Time = 1 + (8 * 2) ^ 0.5 = 5; 8 damage over the 2 ticks of 2 seconds in it.
             Assert.Equal(2f, poison.m_damageInterval);
             Assert.Equal(8f, poison.m_damageLeft);
             Assert.Equal(5f, poison.m_ttl);
-            Assert.Equal(1.6f, poison.m_damagePerHit);
+            Assert.Equal(4f, poison.m_damagePerHit);
             Assert.Equal(0f, poison.m_time);
         }
 

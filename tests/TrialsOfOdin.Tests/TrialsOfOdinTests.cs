@@ -59,12 +59,13 @@ namespace TrialsOfOdin.Tests
         }
 
         [Theory]
-        [InlineData(7, true)]
-        [InlineData(99, false)]
-        public void VersionCheckPatchesOnlyAListedGameVersion(int patch, bool starts)
+        [InlineData(false, 7, true)]
+        [InlineData(false, 99, false)]
+        [InlineData(true, 99, true)]
+        public void VersionCheckPatchesOnlyAListedGameVersionUnlessIgnored(bool ignore, int patch, bool starts)
         {
             harmony.UnpatchAll(TrialsOfOdinPlugin.GUID);
-            Config.IgnoreVersionCheck.Value = true;
+            Config.IgnoreVersionCheck.Value = ignore;
             Version.m_patch = patch;
 
             new GameObject("Plugin").AddComponent<TrialsOfOdinPlugin>();
@@ -123,7 +124,7 @@ namespace TrialsOfOdin.Tests
         }
 
         [Fact]
-        public void SpawnedMobIsBuffedOnceAndItsSavedDataIsNotBuffedAgain()
+        public void SpawnedMobIsBuffedOnceAndReloadedKeepsItsSpeedAndHearingWithoutANewRoll()
         {
             Config.HighLevelChance.Value = 100;
             Config.MedLevelChance.Value = 0;
@@ -141,7 +142,8 @@ namespace TrialsOfOdin.Tests
             Character loaded = Mob();
 
             Assert.Equal(1, loaded.GetLevel());
-            Assert.Equal(10f, loaded.m_speed);
+            Assert.Equal(18f, loaded.m_speed, 3);
+            Assert.Equal(30f, loaded.m_baseAI.m_hearRange);
             Assert.Contains($"Mob: {loaded.m_name} {loaded.GetZDOID().id} has already been buffed.", Log);
             Config.HighLevelChance.Value = 1;
             Config.MedLevelChance.Value = 4;

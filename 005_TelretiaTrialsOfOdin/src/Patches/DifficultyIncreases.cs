@@ -14,6 +14,7 @@ public static class DifficultyIncreases
 	private static int bossEnraged = "bossEnraged".GetStableHashCode();
 	private static bool eventSummoned = false;
 	private static int buffedBool = "buffedBool".GetStableHashCode();
+	private static readonly Random random = new Random();
 
 	[HarmonyPrefix]
 	[HarmonyPatch(typeof(Character), nameof(Character.RPC_Damage))]
@@ -228,8 +229,8 @@ public static class DifficultyIncreases
 								int mediumlevelPercentage = Configurator.TrialsOfOdinConfig.MedLevelChance.Value;
 								int lowlevelPercentage = Configurator.TrialsOfOdinConfig.LowLevelChance.Value;
 								int percentageTotal = highlevelPercentage + mediumlevelPercentage + lowlevelPercentage;
-								Random rnd1 = new Random();
-								Random rnd2 = new Random();
+								Random rnd1 = random;
+								Random rnd2 = random;
 								int addResult = rnd1.Next(1, percentageTotal + 1);
 								int level = 0;
 
@@ -281,6 +282,22 @@ public static class DifficultyIncreases
 								TrialsOfOdinPlugin.Log(
 									$"Mob: {__instance.m_name} {__instance.GetZDOID().id} has already been buffed.",
 									LogLevel.Info);
+
+								if (Configurator.TrialsOfOdinConfig.IncreaseSpeedWithDifficulty.Value)
+								{
+									__instance.m_speed *= scale;
+									__instance.m_runSpeed *= scale;
+									__instance.m_turnSpeed *= scale;
+									__instance.m_runTurnSpeed *= scale;
+									__instance.m_flySlowSpeed *= scale;
+									__instance.m_flyFastSpeed *= scale;
+									__instance.m_flyTurnSpeed *= scale;
+								}
+
+								if (__instance.m_baseAI.m_hearRange >= 30f)
+								{
+									__instance.m_baseAI.m_hearRange = 30f;
+								}
 							}
 						}
 					}

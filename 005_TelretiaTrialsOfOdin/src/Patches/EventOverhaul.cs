@@ -59,7 +59,7 @@ public static class EventOverhaul
 
 	[HarmonyPostfix]
 	[HarmonyPatch(typeof(Game), nameof(Game.SpawnPlayer))]
-	public static void Game_SpawnPlayer(ref Player __instance)
+	public static void Game_SpawnPlayer(ref Game __instance)
 	{
 		if (Configurator.TrialsOfOdinConfig.FixEventSystem.Value)
 		{
