@@ -18,7 +18,7 @@ namespace BepInExPlugin.Tests
         }
 
         [Fact]
-        public void BurningKeepsTheLargerTotalSpreadOverWholeSeconds()
+        public void BurningKeepsTheLargerTotalSpreadOverWholeTicks()
         {
             var fire = new SE_Burning { m_ttl = 5.5f, m_totalDamage = 4f, m_time = 3f };
 
