@@ -65,7 +65,7 @@ namespace RuneStones
         {
             // Only four-corner tiles are handled. A second Track for the same volume is refused,
             // because it would snapshot depths that are already scaled.
-            if (volume == null || depths == null || depths.Length != 4 ||
+            if (volume == null || depths == null || depths.Length != CalmDepth.Corners ||
                 !CalmDepth.Tracks(volume.m_heightmap, volume.m_forceDepth) ||
                 s_tiles.ContainsKey(volume))
             {
@@ -110,7 +110,7 @@ namespace RuneStones
             {
                 Vector3 size = tile.Collider.bounds.size;
                 Transform tr = volume.transform;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < CalmDepth.Corners; i++)
                 {
                     // Corner i must follow the same order as the depth array, which
                     // CalmDepth.SignX and SignZ define.
@@ -130,7 +130,7 @@ namespace RuneStones
                     return;
                 }
                 // Factors of 1 restore the original depths on a tile that was calmed before.
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < CalmDepth.Corners; i++)
                 {
                     s_factors[i] = 1f;
                 }
@@ -171,7 +171,7 @@ namespace RuneStones
         }
 
         private static readonly List<WaterVolume> s_dead = new List<WaterVolume>();
-        private static readonly float[] s_factors = new float[4];
+        private static readonly float[] s_factors = new float[CalmDepth.Corners];
         private static readonly AccessTools.FieldRef<WaterVolume, float> s_oneDepth =
             AccessTools.FieldRefAccess<WaterVolume, float>("m_oneDepth");
         private static readonly int s_shaderDepth = Shader.PropertyToID("_depth");

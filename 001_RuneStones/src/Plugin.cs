@@ -96,8 +96,7 @@ namespace RuneStones
         {
             // A target method that was not found counts as unpatched.
             Patches patches = target == null ? null : Harmony.GetPatchInfo(target);
-            return patches != null && System.Linq.Enumerable.Any(patches.Postfixes,
-                p => p.owner == Guid);
+            return patches != null && patches.Postfixes.Any(p => p.owner == Guid);
         }
 
         /// <summary>

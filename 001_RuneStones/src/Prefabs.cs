@@ -137,7 +137,7 @@ namespace RuneStones
                     case RuneKind.Hearth:
                         // RuneArea exists only when AddArea created it.
                         SphereCollider hearth =
-                            prefab.transform.Find("RuneArea")?.GetComponent<SphereCollider>();
+                            prefab.transform.Find(RuneStone.AreaChild)?.GetComponent<SphereCollider>();
                         if (hearth != null)
                         {
                             hearth.radius = radius;
@@ -145,7 +145,7 @@ namespace RuneStones
                         break;
                     case RuneKind.Clarity:
                         ParticleSystemForceField field =
-                            prefab.transform.Find("RuneDemister")?.GetComponent<ParticleSystemForceField>();
+                            prefab.transform.Find(RuneStone.DemisterChild)?.GetComponent<ParticleSystemForceField>();
                         if (field != null)
                         {
                             field.endRange = radius;
@@ -272,7 +272,7 @@ namespace RuneStones
 
         private static void AddArea(GameObject prefab, EffectArea.Type type)
         {
-            var zone = new GameObject("RuneArea");
+            var zone = new GameObject(RuneStone.AreaChild);
             zone.transform.SetParent(prefab.transform, false);
             zone.layer = LayerMask.NameToLayer("character_trigger");
             var collider = zone.AddComponent<SphereCollider>();
@@ -301,7 +301,7 @@ namespace RuneStones
                 return;
             }
             GameObject demister = Object.Instantiate(field.gameObject, prefab.transform);
-            demister.name = "RuneDemister";
+            demister.name = RuneStone.DemisterChild;
             demister.transform.localPosition = new Vector3(0f, 1f, 0f);
             demister.transform.localRotation = Quaternion.identity;
             // The copy keeps the source's own active flag, so it is switched on explicitly.

@@ -203,7 +203,7 @@ namespace RuneStones
             s_candidatePieces.Clear();
             foreach (WearNTear piece in WearNTear.GetAllInstances())
             {
-                if (piece == null || piece.transform.position is Vector3 pos && (pos - stone).sqrMagnitude > limit)
+                if (piece == null || (piece.transform.position - stone).sqrMagnitude > limit)
                 {
                     continue;
                 }

@@ -45,8 +45,8 @@ namespace RuneStones
         public static void Bind(ConfigFile config)
         {
             // Bound without Admin(), so it is not marked admin-only and each client keeps its own
-            // value. The default must match GlowMath.Default.
-            GlowIntensity = config.Bind("Visual", "GlowIntensity", 0.15f, new ConfigDescription(
+            // value.
+            GlowIntensity = config.Bind("Visual", "GlowIntensity", GlowMath.Default, new ConfigDescription(
                 "Яркость рунных камней на этом клиенте (настройка клиента, сервер её не задаёт): " +
                 "множитель 0–1 к свету камня, свечению вырезанных рун и частицам. " +
                 "1 — вид версии 0.1.0, 0 — камень не светится. Применяется сразу ко всем шести камням, " +
@@ -88,7 +88,7 @@ namespace RuneStones
                         RepairInterval = config.Bind(section, "Interval", 10f, Admin(
                             "Шаг починки, с: раз во столько секунд каждая повреждённая постройка и корабль в радиусе " +
                             "получают HealPercent своей полной прочности.",
-                            new AcceptableValueRange<float>(1f, 600f)));
+                            new AcceptableValueRange<float>(RepairPicker.MinInterval, 600f)));
                         // Worked example: 2 % gives RepairMath.Fraction 0.02. Six steps a minute
                         // give 0.12 of full health, and 50 steps (500 s) restore a part from
                         // nothing.

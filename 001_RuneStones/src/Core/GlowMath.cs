@@ -6,7 +6,7 @@ namespace RuneStones.Core
     public static class GlowMath
     {
         /// <summary>
-        /// Must stay in step with the GlowIntensity default in Settings.
+        /// The GlowIntensity default in Settings.
         /// </summary>
         public const float Default = 0.15f;
 
