@@ -24,7 +24,7 @@ namespace BepInExPlugin
                 __instance.m_damageInterval = 2f;
                 __instance.m_totalDamage = Mathf.Max(__instance.m_totalDamage, damage);
                 int tickCount = (int)Mathf.Max(1f, __instance.m_ttl / __instance.m_damageInterval);
-                float damagePerTick = __instance.m_totalDamage / (float)tickCount;
+                float damagePerTick = __instance.m_totalDamage / tickCount;
                 __instance.m_damage.m_fire = damagePerTick;
                 __instance.ResetTime();
                 return false;
@@ -44,7 +44,7 @@ namespace BepInExPlugin
                     float ttlPerDamage = __instance.m_character.IsPlayer() ? __instance.m_TTLPerDamagePlayer : __instance.m_TTLPerDamage;
                     __instance.m_ttl = __instance.m_baseTTL + Mathf.Pow(__instance.m_damageLeft * ttlPerDamage, __instance.m_TTLPower);
                     int tickCount = (int)Mathf.Max(1f, __instance.m_ttl / __instance.m_damageInterval);
-                    __instance.m_damagePerHit = __instance.m_damageLeft / (float)tickCount;
+                    __instance.m_damagePerHit = __instance.m_damageLeft / tickCount;
                     __instance.ResetTime();
                 }
                 return false;
