@@ -26,15 +26,13 @@ public static class DifficultyIncreases
 
 			if (characterAttacker != null && characterAttacker.IsBoss())
 			{
-				float difficultyAmp = 0f;
-
-				difficultyAmp = Configurator.TrialsOfOdinConfig.BaseDifficultyIncreaseFactor.Value * 0.666f;
+				float difficultyAmp = Configurator.TrialsOfOdinConfig.BaseDifficultyIncreaseFactor.Value * 0.666f;
 
 				double scale = 1 + ((currentDifficulty - 1) * difficultyAmp);
 
-				var test = (float)Math.Log(Math.Exp(scale));
+				var modifier = (float)Math.Log(Math.Exp(scale));
 
-				hit.ApplyModifier(test);
+				hit.ApplyModifier(modifier);
 			}
 		}
 
@@ -103,19 +101,19 @@ public static class DifficultyIncreases
 
 					if (LevelEffects.m_materials.TryGetValue(materialName, out var material))
 					{
-						var array = __instance.m_mainRender.sharedMaterials;
-						array[0] = material;
-						__instance.m_mainRender.sharedMaterials = array;
+						var materials = __instance.m_mainRender.sharedMaterials;
+						materials[0] = material;
+						__instance.m_mainRender.sharedMaterials = materials;
 					}
 					else
 					{
-						var array2 = __instance.m_mainRender.sharedMaterials;
-						array2[0] = new Material(array2[0]);
-						array2[0].SetFloat("_Hue", levelSetup.m_hue);
-						array2[0].SetFloat("_Saturation", levelSetup.m_saturation);
-						array2[0].SetFloat("_Value", levelSetup.m_value);
-						__instance.m_mainRender.sharedMaterials = array2;
-						LevelEffects.m_materials[materialName] = array2[0];
+						var materials = __instance.m_mainRender.sharedMaterials;
+						materials[0] = new Material(materials[0]);
+						materials[0].SetFloat("_Hue", levelSetup.m_hue);
+						materials[0].SetFloat("_Saturation", levelSetup.m_saturation);
+						materials[0].SetFloat("_Value", levelSetup.m_value);
+						__instance.m_mainRender.sharedMaterials = materials;
+						LevelEffects.m_materials[materialName] = materials[0];
 					}
 				}
 
@@ -229,24 +227,22 @@ public static class DifficultyIncreases
 								int mediumlevelPercentage = Configurator.TrialsOfOdinConfig.MedLevelChance.Value;
 								int lowlevelPercentage = Configurator.TrialsOfOdinConfig.LowLevelChance.Value;
 								int percentageTotal = highlevelPercentage + mediumlevelPercentage + lowlevelPercentage;
-								Random rnd1 = random;
-								Random rnd2 = random;
-								int addResult = rnd1.Next(1, percentageTotal + 1);
+								int addResult = random.Next(1, percentageTotal + 1);
 								int level = 0;
 
 								if ((addResult = addResult - highlevelPercentage) <= 0)
 								{
-									level = rnd2.Next(Configurator.TrialsOfOdinConfig.HighLevelStart.Value,
+									level = random.Next(Configurator.TrialsOfOdinConfig.HighLevelStart.Value,
 										Configurator.TrialsOfOdinConfig.HighestLevel.Value + 1);
 								}
 								else if ((addResult = addResult - mediumlevelPercentage) <= 0)
 								{
-									level = rnd2.Next(Configurator.TrialsOfOdinConfig.MedLevelStart.Value,
+									level = random.Next(Configurator.TrialsOfOdinConfig.MedLevelStart.Value,
 										Configurator.TrialsOfOdinConfig.HighLevelStart.Value);
 								}
 								else if ((addResult = addResult - lowlevelPercentage) <= 0)
 								{
-									level = rnd2.Next(Configurator.TrialsOfOdinConfig.LowLevelStart.Value,
+									level = random.Next(Configurator.TrialsOfOdinConfig.LowLevelStart.Value,
 										Configurator.TrialsOfOdinConfig.MedLevelStart.Value);
 								}
 
